@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// manages the scrolling message
+public class ScrollMessageManager : MonoBehaviour 
+{
+}
