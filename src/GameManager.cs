@@ -1639,8 +1639,8 @@ public class GameManager : MonoBehaviour
 	
 	public void HandleTaps( Collider2D[] colliders, Vector2 hitPoint )
 	{
-		// Taps are ignored unless the game panel is showing.
-		if( theUI.activePanelType != UI_2D.PanelType.GAME )
+		// Taps are ignored while an upgrade panel is open.
+		if( theUI.activePanelType != UI_2D.ActiveUpgradePanel.NONE )
 		{
 			return;
 		}
@@ -1862,7 +1862,7 @@ public class GameManager : MonoBehaviour
 					
 					if( curUpgrade.CheckNextRankAvailable( false ) )
 					{
-						if( curUpgrade.myMenuType == Upgrade.MenuType.TAP )
+						if( curUpgrade.myMenuType == Upgrade.MenuType.TAPS )
 						{
 							theUI.AddUpgradeToTapPanel( curUpgrade );
 							theUI.ForceTapsMenuToPunch();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MeHelperClasses;
 using System.Collections;
 
 //===================================================================================
@@ -323,7 +322,7 @@ public class MeUtils : MonoBehaviour
     }
 
     //============================================================================
-    public static string FormatLongNumberString(double value, bool showDecimalSometimes, bool limitMaxDigits)
+    public static string FormatLongNumberString(double value, bool showDecimalSometimes = false, bool limitMaxDigits = true)
     {
         // The (int) casts overflow for values of about 2.1e27 and above, since zTens must fit in
         // an int.
@@ -419,7 +418,7 @@ public class MeUtils : MonoBehaviour
     }
 
     //============================================================================
-    public static double SoftenBigDoubles(double inVal, int targetDigitsToSoften)
+    public static double SoftenBigDoubles(double inVal, int targetDigitsToSoften = 2)
     {
         // Log10 of zero or a negative number gives -infinity or NaN, and Convert.ToInt32 throws on
         // those. inVal must be positive.
