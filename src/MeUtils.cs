@@ -407,8 +407,9 @@ public class MeUtils : MonoBehaviour
         else if (hundred < 100 && showDecimalSometimes)
         {
             // Only values under 100 get a single decimal digit, and only when showDecimalSometimes
-            // is true. For example, 12.34 becomes "12.3". The tenth is truncated, not rounded.
-            int tenths = (int)((value - hundred) * 10);
+            // is true. For example, 12.34 becomes "12.3". The tenth is truncated, not rounded; the
+            // small bias keeps float error from turning 2.3 into "2.2".
+            int tenths = (int)((value - hundred) * 10 + 0.0001);
             if (tenths > 0 && tenths < 10)
                 sVal += ("." + tenths);
         }

@@ -138,6 +138,7 @@ namespace UnityEngine
 		}
 
 		public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
+		public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : Color.black; }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
 	}
