@@ -27,15 +27,38 @@ public class FloatyTextManager : MonoBehaviour {
 
 	// =============  Awake
 	private void Awake() {
-
+		for( int i = 0; i < myUpgradeTexts.Length; i++ ) {
+			myUpgradeTexts[i].DoInitialSetup( this );
+		}
 	}
 
 	public void LoadPrefsAndConfigure() {
-
+		// Fills the pool, so the first taps reuse texts instead of instantiating them.
+		for( int i = poolFloatyTexts.Count; i < poolInitialCount; i++ ) {
+			FloatyText newObj = InstantiateNewPoolObject();
+			newObj.isEnabled = false;
+			newObj.gameObject.SetActive( false );
+			poolFloatyTexts.Add( newObj );
+		}
 	}
 
+	/// <summary>
+	/// Ticks the upgrade texts and the "+N" texts; a text whose life is over goes back to the pool.
+	/// </summary>
 	public void DoUpdate( float deltaTime ) {
-
+		for( int i = 0; i < myUpgradeTexts.Length; i++ ) {
+			myUpgradeTexts[i].DoUpdate( deltaTime );
+		}
+		for( int i = objFloatyTexts.Count - 1; i >= 0; i-- ) {
+			FloatyText curText = objFloatyTexts[i];
+			curText.DoUpdate( deltaTime );
+			if( curText.timeAlive >= curText.lifeTime ) {
+				objFloatyTexts.RemoveAt( i );
+				curText.isEnabled = false;
+				curText.gameObject.SetActive( false );
+				poolFloatyTexts.Add( curText );
+			}
+		}
 	}
 
 	public void HandleUpgradeTextFinished( FloatyUpgradeText whichText ) {

@@ -521,13 +521,84 @@ public class GameManager : MonoBehaviour
 		upgradesTap = new List<Upgrade>();
 		upgradesAuto = new List<Upgrade>();
 		upgradesSpecial = new List<Upgrade>();
+		// The scene's upgrades sit under this object. Each joins its menu's list and the field
+		// named for its type; the TAP upgrade's costs are made first, since other costs read them.
+		foreach( Upgrade upgrade in gameObject.GetComponentsInChildren<Upgrade>() )
+		{
+			RegisterUpgrade( upgrade );
+		}
+		if( upgradeTap != null )
+		{
+			upgradeTap.InitializeCostsAndValues();
+		}
+		for( int i = 0; i < upgradesAll.Count; i++ )
+		{
+			if( upgradesAll[i] != upgradeTap )
+			{
+				upgradesAll[i].InitializeCostsAndValues();
+			}
+		}
 		
 		// Mini
-		minigames = new List<MinigameBase>();
+		minigames = new List<MinigameBase>( gameObject.GetComponentsInChildren<MinigameBase>() );
+		if( minigames.Count > 0 )
+		{
+			curMinigame = minigames[0];
+		}
 		
 		if( audioSourceMusic != null && happyJuiceMusic != null )
 		{
 			audioSourceMusic.clip = happyJuiceMusic;
+		}
+	}
+
+	private void RegisterUpgrade( Upgrade upgrade )
+	{
+		upgradesAll.Add( upgrade );
+		if( upgrade.myMenuType == Upgrade.MenuType.TAPS )
+		{
+			upgradesTap.Add( upgrade );
+		}
+		else if( upgrade.myMenuType == Upgrade.MenuType.AUTO )
+		{
+			upgradesAuto.Add( upgrade );
+		}
+		else if( upgrade.myMenuType == Upgrade.MenuType.SPECIAL )
+		{
+			upgradesSpecial.Add( upgrade );
+		}
+
+		switch( upgrade.myType )
+		{
+			case Upgrade.UpgradeType.TAP: upgradeTap = upgrade; break;
+			case Upgrade.UpgradeType.TAP_PLUS_PERCENT: upgradeTapPercent = upgrade; break;
+			case Upgrade.UpgradeType.TAP_BIGGER_TAP_AREA: upgradeTapBiggerArea = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_FREE_BOOSTS: upgradeFreeFireworks = upgrade; break;
+			case Upgrade.UpgradeType.BLISS_DURATION: upgradeBlissDuration = upgrade; break;
+			case Upgrade.UpgradeType.BLISS_FREQ: upgradeBlissFrequency = upgrade; break;
+			case Upgrade.UpgradeType.BLISS_MULTIPLIER: upgradeBlissMultiplier = upgrade; break;
+			case Upgrade.UpgradeType.MINIGAME_PLUS_DURATION: upgradeMiniDuration = upgrade; break;
+			case Upgrade.UpgradeType.MINIGAME_FREQ: upgradeMiniFrequency = upgrade; break;
+			case Upgrade.UpgradeType.MINIGAME_MULTIPLIER: upgradeMiniMultiplier = upgrade; break;
+			case Upgrade.UpgradeType.MINIGAME_ALLOW_ANYTIME: upgradeMiniAllowAnytime = upgrade; break;
+			case Upgrade.UpgradeType.MAX_SPEED_MULTIPLIER: upgradeSpeedMultiplier = upgrade; break;
+			case Upgrade.UpgradeType.SPEED_MULTIPLIER_DOUBLER: upgradeSpeedMultiplierDoubler = upgrade; break;
+			case Upgrade.UpgradeType.AUTO_MULTIPLIER: upgradeAutoMultiplier = upgrade; break;
+			case Upgrade.UpgradeType.TOKENS_FROM_TAPS_1: upgradeTokensFromTaps1 = upgrade; break;
+			case Upgrade.UpgradeType.TOKENS_FROM_BLISS_1: upgradeTokensFromBliss1 = upgrade; break;
+			case Upgrade.UpgradeType.TOKENS_FROM_MINIGAME_1: upgradeTokensFromMinigame1 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_1: upgradeHappyJuiceBoost1 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_3_PACK: upgradeHappyJuiceBoost3 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_9_PACK: upgradeHappyJuiceBoost9 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_EXTRAMULT_1: upgradeHappyJuice_ExtraMult_1 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_EXTRAMULT_2: upgradeHappyJuice_ExtraMult_2 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_EXTRAMULT_3: upgradeHappyJuice_ExtraMult_3 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_EXTRATIME_1: upgradeHappyJuice_ExtraTime_1 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_EXTRATIME_2: upgradeHappyJuice_ExtraTime_2 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_BOOSTS_EXTRATIME_3: upgradeHappyJuice_ExtraTime_3 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_PURCHASE_TOKENS1: upgradeIAPTokens1 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_PURCHASE_TOKENS2: upgradeIAPTokens2 = upgrade; break;
+			case Upgrade.UpgradeType.SPECIAL_PURCHASE_TOKENS3: upgradeIAPTokens3 = upgrade; break;
 		}
 	}
 
@@ -555,6 +626,13 @@ public class GameManager : MonoBehaviour
 			
 			curExp = 0;
 			nextExpNeededToLevel = 0;
+			// The experience, and so the level, comes back from the ranks the upgrades loaded.
+			for( int i = 0; i < upgradesAll.Count; i++ )
+			{
+				curExp += upgradesAll[i].CalcTotalExpForAllUpgrades();
+			}
+			ReCalcLevel( false );
+			theUI.HandleAddedExp( 0, ( curExp - expOfLastLevel ) / ( nextExpNeededToLevel - expOfLastLevel ) );
 			
 			linkTimeTillNextPopup = linkTimeBetweenLinkPopups;
 			
@@ -589,8 +667,49 @@ public class GameManager : MonoBehaviour
 	{
 	}
 
+	/// <summary>
+	/// expPerLevel[i] is the experience that level i+1 takes to finish; past the table each level
+	/// takes expMultiPerAdditionalLevel times the one before. A zero nextExpNeededToLevel counts
+	/// again from level 1.
+	/// </summary>
 	public void ReCalcLevel( bool showLevelUpgradeToUser )
 	{
+		int oldLevel = curLevel;
+		if( nextExpNeededToLevel <= 0 )
+		{
+			curLevel = 1;
+			expOfLastLevel = 0;
+			nextExpNeededToLevel = ExpToFinishLevel( 1 );
+		}
+
+		while( curExp >= nextExpNeededToLevel )
+		{
+			curLevel++;
+			expOfLastLevel = nextExpNeededToLevel;
+			nextExpNeededToLevel += ExpToFinishLevel( curLevel );
+		}
+
+		if( curLevel > oldLevel && showLevelUpgradeToUser )
+		{
+			theUI.FlashLevelUp();
+			if( audioForLevelingUp != null )
+			{
+				audioSourceDefault.PlayOneShot( audioForLevelingUp );
+			}
+			theUI.HandleUpgradeChangesOccuredFromLeveling();
+			numTapsToAchieveLastLevel = cumTotalTaps - numTapsWhenLastLeveled;
+			numTapsWhenLastLeveled = cumTotalTaps;
+		}
+	}
+
+	private float ExpToFinishLevel( int level )
+	{
+		int last = expPerLevel.Length - 1;
+		if( level - 1 <= last )
+		{
+			return expPerLevel[level - 1];
+		}
+		return expPerLevel[last] * Mathf.Pow( expMultiPerAdditionalLevel, level - 1 - last );
 	}
 	
 	/// <summary>
@@ -1208,8 +1327,32 @@ public class GameManager : MonoBehaviour
 	{
 	}
 	
+	/// <summary>
+	/// Unlocks upgrades by level and taps, and hands each newly unlocked one to its menu.
+	/// </summary>
 	public void ProcessUpgrades( List<Upgrade> theUpgrades )
 	{
+		for( int i = 0; i < theUpgrades.Count; i++ )
+		{
+			Upgrade curUpgrade = theUpgrades[i];
+			curUpgrade.CheckUnlockState( cumTotalTaps, false );
+
+			if( curUpgrade.isUnlocked && !curUpgrade.isAlreadyInUnlockedList )
+			{
+				if( curUpgrade.myMenuType == Upgrade.MenuType.TAPS )
+				{
+					theUI.AddUpgradeToTapPanel( curUpgrade );
+				}
+				else if( curUpgrade.myMenuType == Upgrade.MenuType.AUTO )
+				{
+					theUI.AddUpgradeToWWWPanel( curUpgrade );
+				}
+				else if( curUpgrade.myMenuType == Upgrade.MenuType.SPECIAL )
+				{
+					theUI.AddUpgradeToSpecialsPanel( curUpgrade );
+				}
+			}
+		}
 	}
 	
 	/// <summary>
@@ -2169,6 +2312,15 @@ public class GameManager : MonoBehaviour
 		spawner.LoadPrefsAndConfigure();
 		tutorialManager.LoadPrefsAndReconfigure();
 		ballManager.LoadPrefsAndReconfigure();
+
+		for( int i = 0; i < upgradesAll.Count; i++ )
+		{
+			upgradesAll[i].LoadPrefsAndReConfigure( cumTotalTaps, cumTotalTapScore, cumTotalAutoScore, cumMiniGameScore );
+		}
+		for( int i = 0; i < minigames.Count; i++ )
+		{
+			minigames[i].LoadPrefsAndConfigure();
+		}
 	}
 	
 	public void CheckAndUpdateServerValues()

@@ -968,6 +968,8 @@ public class UI_2D : MonoBehaviour
 
     public void HandleAddedExp(float startAnimPercent, float endAnimPercent)
     {
+        levelText.text = "Level " + GameManager.Inst().curLevel;
+        levelXPFill.fillAmount = endAnimPercent;
     }
 
     public void SetBackgroundColors()

@@ -455,10 +455,88 @@ public class Upgrade  : MonoBehaviour {
 		return val;
 	}
 
+	/// <summary>
+	/// Raises the rank, grants its experience and applies the type's effect. Returns true when
+	/// the purchase took effect.
+	/// </summary>
 	bool DoUserUpgraded(Vector3 buttonPos)
 	{
 		bool didPurchaseUpgrades = true;
 		GameManager gg = GameManager.Inst();
+
+		numTimesUpgraded++;
+		if (numTimesUpgraded >= maxTimesUpgradable)
+		{
+			numTimesUpgraded = maxTimesUpgradable;
+			isCapped = true;
+		}
+		ComputeCurrentValue();
+		ComputeNextCost();
+		ComputeLevelRequirements(false);
+		ComputeDisplayStrings();
+		UpdateUIValues();
+		lastKnownButtonPos = buttonPos;
+
+		gg.AddExpFromUpgrade(expPerUpgradeRank);
+		gg.player.DoBigPunchFromUpgrade();
+
+		if ((int)myType >= 1000 || myType == UpgradeType.AUTO_MULTIPLIER)
+		{
+			// The flying text shows what the purchase adds to the income per second.
+			double perSecBefore = gg.scoreCurSmilesPerSecond;
+			gg.ReCalcAutoWWWValue();
+			SpawnPerSecFlyingText(buttonPos, MeUtils.FormatLongNumberString(gg.scoreCurSmilesPerSecond - perSecBefore));
+		}
+
+		switch (myType)
+		{
+			case UpgradeType.BLISS_FREQ:
+				gg.DoFirstBlissUpgrade();
+				gg.UpdateBlissValues();
+				break;
+			case UpgradeType.BLISS_DURATION:
+			case UpgradeType.BLISS_MULTIPLIER:
+				gg.UpdateBlissValues();
+				break;
+			case UpgradeType.MINIGAME_FREQ:
+				gg.DoFirstMinigameUpgrade();
+				gg.UpdateMiniValues();
+				break;
+			case UpgradeType.MINIGAME_ALLOW_ANYTIME:
+				gg.DoFirstMinigameAnytimeUpgrade();
+				gg.UpdateMiniValues();
+				break;
+			case UpgradeType.MINIGAME_PLUS_DURATION:
+			case UpgradeType.MINIGAME_MULTIPLIER:
+				gg.UpdateMiniValues();
+				break;
+			case UpgradeType.TOKENS_FROM_TAPS_1:
+				gg.DoFirstTokensFromTapsUpgrade();
+				break;
+			case UpgradeType.SPECIAL_BOOSTS_1:
+			case UpgradeType.SPECIAL_BOOSTS_3_PACK:
+			case UpgradeType.SPECIAL_BOOSTS_9_PACK:
+			case UpgradeType.SPECIAL_FREE_BOOSTS:
+				gg.AddBoosts(curValue);
+				break;
+			case UpgradeType.SPECIAL_BOOSTS_EXTRAMULT_1:
+			case UpgradeType.SPECIAL_BOOSTS_EXTRAMULT_2:
+			case UpgradeType.SPECIAL_BOOSTS_EXTRAMULT_3:
+			case UpgradeType.SPECIAL_BOOSTS_EXTRATIME_1:
+			case UpgradeType.SPECIAL_BOOSTS_EXTRATIME_2:
+			case UpgradeType.SPECIAL_BOOSTS_EXTRATIME_3:
+				gg.ReCalcHappyJuiceMultiplier();
+				break;
+			case UpgradeType.SPECIAL_DOUBLE_INSTANT:
+				gg.DoDoubleScore();
+				break;
+			case UpgradeType.SPECIAL_HAPPY_INFUSION:
+				gg.DoHappyInfusion(CalcInfusionValue());
+				break;
+			case UpgradeType.SPECIAL_REVIEW_BUTTON:
+				gg.DoRateButton();
+				break;
+		}
 
 		return didPurchaseUpgrades;
 	}

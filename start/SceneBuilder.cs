@@ -84,6 +84,9 @@ public static class SceneBuilder
 		gm.randomishNumTapsBetweenTokens = new[] { 10, 20, 15, 25 };
 		gm.winAnimData = new WinAnimData[0];
 		gm.linkPopups = new GardavioAppPopup[0];
+		gm.expPerLevel = GameData.ExpPerLevel();
+		GameData.AddUpgrades( Child( "Upgrades", gmObj.transform, Vector3.zero ).transform, () => Blank( 96, 96 ) );
+		BuildMinigame( gmObj.transform );
 
 		gm.skinDefaultHappy = Skin( "SkinHappy", SkinInfo.SkinType.HAPPY );
 		gm.skinDefaultBackground = Skin( "SkinBackground", SkinInfo.SkinType.BACKGROUND );
@@ -430,11 +433,11 @@ public static class SceneBuilder
 
 	private static BallObject Ball( string name, Material material )
 	{
-		SpriteRenderer sprite = Sprite( name, prefabs, 100 );
+		SpriteRenderer sprite = Sprite( name, prefabs, 160 );
 		sprite.material = material;
 		GameObject go = sprite.gameObject;
 		go.tag = MeUtils.TAG_XMAS_BALL;
-		go.AddComponent<CircleCollider2D>().radius = 0.5f;
+		go.AddComponent<CircleCollider2D>().radius = 0.8f;
 		go.AddComponent<Rigidbody2D>();
 		BallObject ball = go.AddComponent<BallObject>();
 		ball.displayNameBase = name;
@@ -479,6 +482,19 @@ public static class SceneBuilder
 		ObjTappable tappable = go.AddComponent<ObjTappable>();
 		tappable.displayNameBase = name;
 		return tappable;
+	}
+
+	private static void BuildMinigame( Transform parent )
+	{
+		GameObject go = Child( "Minigames", parent, Vector3.zero );
+		MiniPopups mini = go.AddComponent<MiniPopups>();
+		mini.poolParentTappables = Child( "Popups", go.transform, Vector3.zero ).transform;
+		mini.protoTappable = Tappable( "Popup", MeUtils.TAG_MINIGAME, 0.7f );
+		mini.protoTappable.gravityScaleWhenActive = 0f;
+		mini.audioWhenMiniGameStarts = Clip( "opportunity starts" );
+		mini.audioWhenMiniGameEnds = Clip( "opportunity ends" );
+		mini.audioWhenPopupSpawns = Clip( "popup appears" );
+		mini.audioWhenTapped = Clip( "popup tapped" );
 	}
 
 	private static SkinInfo Skin( string name, SkinInfo.SkinType type )

@@ -22,6 +22,8 @@ namespace UnityEngine.UI
 		Sprite m_Sprite;
 		Sprite m_OverrideSprite;
 
+		public float fillAmount { get; set; } = 1f;
+
 		public Sprite sprite
 		{
 			get { return m_Sprite; }
