@@ -161,7 +161,7 @@ public class GameSession
 
 	private static string Format( double value )
 	{
-		return MeUtils.FormatLongNumberString( value, true, false );
+		return value.ToString( "#,0.#", CultureInfo.InvariantCulture );
 	}
 
 	private static string Position( Vector3 v )

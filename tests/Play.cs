@@ -62,6 +62,25 @@ public sealed class Play : IDisposable
 		throw new InvalidOperationException( "no red ball came" );
 	}
 
+	public Upgrade Upgrade( string name )
+	{
+		return gm.upgradesAll.Single( u => u.gameObject.name == name );
+	}
+
+	// Opens the upgrade's menu, presses its panel's button and closes the menu again; returns
+	// what the press printed.
+	public string Buy( string name )
+	{
+		Upgrade upgrade = Upgrade( name );
+		string menu = upgrade.myMenuType == global::Upgrade.MenuType.TAPS ? "menuTapsButton"
+			: upgrade.myMenuType == global::Upgrade.MenuType.AUTO ? "menuWWWButton" : "menuSpecialButton";
+		Do( "press " + menu );
+		int panel = Array.FindIndex( gm.theUI.upgradePanels, p => p.myUpgrade == upgrade );
+		string pressed = Do( "press upgrade " + panel );
+		Do( "press upgradeClickOffMenuButton" );
+		return pressed;
+	}
+
 	public void Dispose()
 	{
 		Console.SetOut( console );
