@@ -663,8 +663,30 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The fireworks multiplier and duration are the highest values of the extra-multiplier and
+	/// extra-time upgrades, whose values are the multiplier and the seconds.
+	/// </summary>
 	public void ReCalcHappyJuiceMultiplier()
 	{
+		happyJuiceMultiplier = (float)HighestValue( happyJuiceMultiplier, upgradeHappyJuice_ExtraMult_1, upgradeHappyJuice_ExtraMult_2, upgradeHappyJuice_ExtraMult_3 );
+		happyJuiceDuration = (float)HighestValue( happyJuiceDuration, upgradeHappyJuice_ExtraTime_1, upgradeHappyJuice_ExtraTime_2, upgradeHappyJuice_ExtraTime_3 );
+	}
+
+	// The highest current value among the upgrades the scene has; the fallback when it has none.
+	private static double HighestValue( double fallback, params Upgrade[] upgrades )
+	{
+		double highest = fallback;
+		bool found = false;
+		for( int i = 0; i < upgrades.Length; i++ )
+		{
+			if( upgrades[i] != null && ( !found || upgrades[i].curValue > highest ) )
+			{
+				highest = upgrades[i].curValue;
+				found = true;
+			}
+		}
+		return highest;
 	}
 
 	/// <summary>
@@ -2244,6 +2266,7 @@ public class GameManager : MonoBehaviour
 		curLevel = 1;
 		
 		ReCalcLevel( false );
+		theUI.HandleAddedExp( 0, 0 );
 		
 		UpdateBlissValues();
 		UpdateMiniValues();

@@ -44,7 +44,7 @@ public class MiniPopups : MinigameBase
 	override public void LoadPrefsAndConfigure()
 	{
 		// The prototype is set up before cloning so that every pooled copy starts with its
-		// collider found and turned off.
+		// collider turned off; a copy does not inherit the found collider, so each finds its own.
 		protoTappable.SetupPrefab();
 		for( int i=0; i<poolInitialCount; ++i )
 		{
@@ -54,6 +54,7 @@ public class MiniPopups : MinigameBase
 			newObj.displayNameBase += " " + (objTappables.Count + poolTappables.Count);
 			newObj.isEnabled = false;
 			newObj.transform.parent = poolParentTappables;
+			newObj.SetupPrefab();
 			poolTappables.Add( newObj );
 		}
 		// The pool is filled first and the base class is called after it.

@@ -464,6 +464,14 @@ public class Upgrade  : MonoBehaviour {
 		bool didPurchaseUpgrades = true;
 		GameManager gg = GameManager.Inst();
 
+		// Starting over is asked first; the answer comes back in onRestartDialogCloseAndroid.
+		if (myType == UpgradeType.SPECIAL_RESET_ALL)
+		{
+			AndroidDialog dialog = AndroidDialog.Create("Play again?", displayDescCur);
+			dialog.addEventListener("complete", onRestartDialogCloseAndroid);
+			return false;
+		}
+
 		numTimesUpgraded++;
 		if (numTimesUpgraded >= maxTimesUpgradable)
 		{
@@ -535,6 +543,9 @@ public class Upgrade  : MonoBehaviour {
 				break;
 			case UpgradeType.SPECIAL_REVIEW_BUTTON:
 				gg.DoRateButton();
+				break;
+			case UpgradeType.SPECIAL_WIN_THE_GAME:
+				gg.DoWinTheGame();
 				break;
 		}
 

@@ -69,6 +69,32 @@ public static class GameData
 		};
 	}
 
+	// The win sequence: one step of each type, ending with Happy back and the karma reset offered.
+	public static WinAnimData[] WinSteps( Upgrade iconSource )
+	{
+		return new[]
+		{
+			WinStep( WinAnimData.WinAnimType.INITIAL_CHANGE, 2f, string.Empty ),
+			WinStep( WinAnimData.WinAnimType.TEXT, 2.5f, "You did it!" ),
+			WinStep( WinAnimData.WinAnimType.TIME_DELAY, 1f, string.Empty ),
+			WinStep( WinAnimData.WinAnimType.TEXT_PLUS_ICONS, 4f, string.Empty, iconSource ),
+			WinStep( WinAnimData.WinAnimType.GIFT_COINS, 2.5f, "Tokens!" ),
+			WinStep( WinAnimData.WinAnimType.UNLOCK_KARMA, 2.5f, "Play again for a KARMA bonus!" ),
+			WinStep( WinAnimData.WinAnimType.END_CHANGE, 2f, string.Empty ),
+		};
+	}
+
+	private static WinAnimData WinStep( WinAnimData.WinAnimType type, float duration, string text, Upgrade iconSource = null )
+	{
+		WinAnimData step = new WinAnimData();
+		step.myUpgradeData = iconSource;
+		step.myType = type;
+		step.duration = duration;
+		step.displayText = text;
+		step.spawnRateMultiplier = 0.5f;
+		return step;
+	}
+
 	// The experience each level takes, rising to level 60.
 	public static float[] ExpPerLevel()
 	{
@@ -80,8 +106,9 @@ public static class GameData
 		return exp;
 	}
 
-	// One upgrade of each type the GameManager names, plus three autos, under their menus.
-	public static void AddUpgrades( Transform parent, Func<Sprite> icon )
+	// One upgrade of each type the GameManager names, plus three autos, under their menus; returns
+	// the TAP upgrade.
+	public static Upgrade AddUpgrades( Transform parent, Func<Sprite> icon )
 	{
 		Upgrade.MenuType taps = Upgrade.MenuType.TAPS, autos = Upgrade.MenuType.AUTO, specials = Upgrade.MenuType.SPECIAL;
 
@@ -135,6 +162,7 @@ public static class GameData
 		Add( parent, icon, "Tokens 100", Upgrade.UpgradeType.SPECIAL_PURCHASE_TOKENS1, specials, 3, new double[] { 100 }, new double[] { 0 }, 9999 ).myCostType = Upgrade.CostType.IAP;
 		Add( parent, icon, "Tokens 550", Upgrade.UpgradeType.SPECIAL_PURCHASE_TOKENS2, specials, 3, new double[] { 550 }, new double[] { 0 }, 9999 ).myCostType = Upgrade.CostType.IAP;
 		Add( parent, icon, "Tokens 1200", Upgrade.UpgradeType.SPECIAL_PURCHASE_TOKENS3, specials, 3, new double[] { 1200 }, new double[] { 0 }, 9999 ).myCostType = Upgrade.CostType.IAP;
+		return tap;
 	}
 
 	private static Upgrade Add( Transform parent, Func<Sprite> icon, string name, Upgrade.UpgradeType type, Upgrade.MenuType menu, int level, double[] values, double[] costs, int maxRanks )

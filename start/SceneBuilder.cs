@@ -29,7 +29,7 @@ public class GameScene
 
 public static class SceneBuilder
 {
-	public const int numUpgradePanels = 8;
+	public const int numUpgradePanels = 24;
 
 	private static readonly List<GameObject> roots = new List<GameObject>();
 	private static Transform prefabs;
@@ -82,10 +82,10 @@ public static class SceneBuilder
 		gm.audioShowBtns = Clip( "buttons appear" );
 		gm.randomishNumBlissBetweenMinis = new[] { 2, 3, 2, 4, 3 };
 		gm.randomishNumTapsBetweenTokens = new[] { 10, 20, 15, 25 };
-		gm.winAnimData = new WinAnimData[0];
 		gm.linkPopups = new GardavioAppPopup[0];
 		gm.expPerLevel = GameData.ExpPerLevel();
-		GameData.AddUpgrades( Child( "Upgrades", gmObj.transform, Vector3.zero ).transform, () => Blank( 96, 96 ) );
+		Upgrade tap = GameData.AddUpgrades( Child( "Upgrades", gmObj.transform, Vector3.zero ).transform, () => Blank( 96, 96 ) );
+		gm.winAnimData = GameData.WinSteps( tap );
 		BuildMinigame( gmObj.transform );
 
 		gm.skinDefaultHappy = Skin( "SkinHappy", SkinInfo.SkinType.HAPPY );

@@ -70,6 +70,13 @@ public abstract class NativeDialog
 
 public class AndroidDialog : NativeDialog
 {
+	public static AndroidDialog Create( string title, string message )
+	{
+		AndroidDialog dialog = new AndroidDialog();
+		dialog.Show( title, message );
+		return dialog;
+	}
+
 	protected override void OnAnswer( bool yes )
 	{
 		Dispatch( "complete", yes ? AndroidDialogResult.YES : AndroidDialogResult.NO );
