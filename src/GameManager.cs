@@ -1345,8 +1345,49 @@ public class GameManager : MonoBehaviour
 		scoreCurSmilesPerSecond *= multVal;
 	}
 
+	/// <summary>
+	/// Every linkTimeBetweenLinkPopups seconds outside the win sequence, a popup picked by weight
+	/// shows for its maxDuration.
+	/// </summary>
 	private void UpdateLinkPopups( float deltaTime )
 	{
+		if( linkPopupCurrent != null )
+		{
+			linkActiveCountdown -= deltaTime;
+			if( linkActiveCountdown <= 0 )
+			{
+				DoHideGardavioLink();
+			}
+		}
+		else if( !winGameIsActive && linkTotalPopups > 0 )
+		{
+			linkTimeTillNextPopup -= deltaTime;
+			if( linkTimeTillNextPopup <= 0 )
+			{
+				linkTimeTillNextPopup = linkTimeBetweenLinkPopups;
+
+				// A weighted pick. Example: with weights 0.5 and 0.3, a roll below 0.5 picks the
+				// first popup and a roll from 0.5 up to 0.8 the second.
+				float pickedNumber = Random.Range( 0f, linkTotalWeights );
+				float tally = 0;
+				linkPopupCurrent = linkPopups[linkTotalPopups - 1];
+				for( int i = 0; i < linkTotalPopups; i++ )
+				{
+					tally += linkPopups[i].weightedChanceToAppear;
+					if( pickedNumber < tally )
+					{
+						linkPopupCurrent = linkPopups[i];
+						break;
+					}
+				}
+
+				linkActiveCountdown = linkPopupCurrent.maxDuration;
+				theUI.DoShowGardavioLinkParent();
+				linkPopupCurrent.gameObject.SetActive( true );
+				linkPopupCurrent.isEnabled = true;
+				linkPopupCurrent.PlaySpawnAnim();
+			}
+		}
 	}
 	
 	/// <summary>
@@ -1854,10 +1895,25 @@ public class GameManager : MonoBehaviour
 	
 	public void DoHideGardavioLink()
 	{
+		if( linkPopupCurrent != null )
+		{
+			linkPopupCurrent.isEnabled = false;
+			linkPopupCurrent.gameObject.SetActive( false );
+			linkPopupCurrent = null;
+		}
+		linkActiveCountdown = 0;
+		theUI.DoHideGardavioLinkParent();
 	}
 	
 	public void DoHandleLinkPopupPressed()
 	{
+		if( linkPopupCurrent != null )
+		{
+			linkPopupCurrent.PlayTappedAnim();
+			Application.OpenURL( linkPopupCurrent.clinkLinkInfo );
+			MeUtils.AnalyticsLog( "Link Pressed", linkPopupCurrent.weightedChanceToAppear );
+			DoHideGardavioLink();
+		}
 	}
 
 	/// <summary>

@@ -82,7 +82,6 @@ public static class SceneBuilder
 		gm.audioShowBtns = Clip( "buttons appear" );
 		gm.randomishNumBlissBetweenMinis = new[] { 2, 3, 2, 4, 3 };
 		gm.randomishNumTapsBetweenTokens = new[] { 10, 20, 15, 25 };
-		gm.linkPopups = new GardavioAppPopup[0];
 		gm.expPerLevel = GameData.ExpPerLevel();
 		Upgrade tap = GameData.AddUpgrades( Child( "Upgrades", gmObj.transform, Vector3.zero ).transform, () => Blank( 96, 96 ) );
 		gm.winAnimData = GameData.WinSteps( tap );
@@ -105,6 +104,7 @@ public static class SceneBuilder
 
 		scene.ui = BuildUI( scene, uiCamera );
 		gm.theUI = scene.ui;
+		gm.linkPopups = BuildLinkPopups( scene.ui.gardavioLinkParent.transform );
 		gm.particleManager = BuildParticles( flatPlane.transform );
 		gm.floatyManager = BuildFloatyTexts( scene.ui.transform );
 		gm.tutorialManager = BuildTutorial();
@@ -290,6 +290,27 @@ public static class SceneBuilder
 		ui.audioShowTutorialTextSound = Clip( "tutorial text" );
 		ui.levelUpTextColor = Color.yellow;
 		return ui;
+	}
+
+	// The cross-promotion popups live on the link parent, which shows one at a time.
+	private static GardavioAppPopup[] BuildLinkPopups( Transform linkParent )
+	{
+		string[] names = { "Snow Globe Games", "Cocoa Clicker", "Sled Racer" };
+		float[] weights = { 0.5f, 0.3f, 0.2f };
+		GardavioAppPopup[] popups = new GardavioAppPopup[names.Length];
+		for( int i = 0; i < names.Length; i++ )
+		{
+			GameObject go = UIObject( names[i], linkParent, Vector2.zero );
+			go.AddComponent<Image>().sprite = Blank( 200, 100 );
+			UIObject( names[i] + " Text", go.transform, Vector2.zero ).AddComponent<Text>().text = "Try " + names[i] + "!";
+			popups[i] = go.AddComponent<GardavioAppPopup>();
+			popups[i].weightedChanceToAppear = weights[i];
+			popups[i].maxDuration = 8f;
+			popups[i].clinkLinkInfo = "market://details?id=com.example." + names[i].Replace( " ", string.Empty ).ToLowerInvariant();
+			popups[i].audioWhenLinkAppears = Clip( "link appears" );
+			popups[i].audioWhenTapped = Clip( "link tapped" );
+		}
+		return popups;
 	}
 
 	private static UI_UpgradePanel UpgradePanel( int index, Transform parent )
@@ -517,6 +538,7 @@ public static class SceneBuilder
 		scene.Wire( "menuWWWButton", ui.menuWWWButton, ui.DoUpgradeMenuWentWells );
 		scene.Wire( "menuSpecialButton", ui.menuSpecialButton, ui.DoUpgradeMenuSpecials );
 		scene.Wire( "upgradeClickOffMenuButton", ui.upgradeClickOffMenuButton, ui.DoHideAllMenus );
+		scene.Wire( "gardavioLinkParent", ui.gardavioLinkParent.gameObject.AddComponent<Button>(), gm.DoHandleLinkPopupPressed );
 		scene.Wire( "debugLeftButton", ui.debugLeftButton, ui.DebugLeftButton );
 		scene.Wire( "debugRightButton", ui.debugRightButton, ui.DebugRightButton );
 		for( int i = 0; i < ui.upgradePanelHack.Length; i++ )
