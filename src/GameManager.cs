@@ -2358,6 +2358,39 @@ public class GameManager : MonoBehaviour
 		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUM_GAMES_PLAYED, ballGameNumGamesPlayed );
 		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_AD_MADE_PURCHASE_BEFORE, adHasMadeRealPurchaseBefore );
 
+		// Doubles are kept as text, in the number format LoadAllPreferences parses.
+		Gardavio.PlayerPrefsFast.SetString( MeUtils.PLAYER_PREF_SCORE_CURRENT, scoreCurrent.ToString( "R" ) );
+		Gardavio.PlayerPrefsFast.SetFloat( MeUtils.PLAYER_PREF_KARMA_CURRENT_BONUS, karmaCurrentBonus );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_KARMA_NUMRESETS, karmaNumResets );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUMTOKENS, tokensAvailable );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUMBOOSTS, happyJuiceAvailable );
+		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_HAPPYJUICE_FIRST_OBTAINED, happyJuiceHasObtainedFirstJuice );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_TOTAL_TAPS, cumTotalTaps );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_TAPS_WHEN_LEVELED, numTapsWhenLastLeveled );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUM_TAPS_FOR_LAST_LEVEL, numTapsToAchieveLastLevel );
+		Gardavio.PlayerPrefsFast.SetString( MeUtils.PLAYER_PREF_TOTAL_TAPSCORE, cumTotalTapScore.ToString( "R" ) );
+		Gardavio.PlayerPrefsFast.SetString( MeUtils.PLAYER_PREF_TOTAL_AUTOSCORE, cumTotalAutoScore.ToString( "R" ) );
+		Gardavio.PlayerPrefsFast.SetString( MeUtils.PLAYER_PREF_TOTAL_MINIGAMESCORE, cumMiniGameScore.ToString( "R" ) );
+		// Each counter is the one running in its phase: time left while active, else the wait.
+		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_BLISS_IS_ACTIVE, blissIsActive );
+		Gardavio.PlayerPrefsFast.SetFloat( MeUtils.PLAYER_PREF_BLISS_COUNTER, blissIsActive ? blissCountDownDuring : blissCountDownBefore );
+		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_MINI_IS_ACTIVE, miniIsActive );
+		Gardavio.PlayerPrefsFast.SetFloat( MeUtils.PLAYER_PREF_MINI_COUNTER, miniIsActive ? miniCountDownDuring : miniCountDownBefore );
+		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_HAPPYJUICE_IS_ACTIVE, happyJuiceIsActive );
+		Gardavio.PlayerPrefsFast.SetFloat( MeUtils.PLAYER_PREF_HAPPYJUICE_COUNTER, happyJuiceCountdownTimer );
+		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_WINGAME_IS_ACTIVE, winGameIsActive );
+		Gardavio.PlayerPrefsFast.SetBool( MeUtils.PLAYER_PREF_WINGAME_FINISHED, winGameFinishedIsActive );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_WINGAME_NUMTIMES, winGameNumTimes );
+		Gardavio.PlayerPrefsFast.SetFloat( MeUtils.PLAYER_PREF_WINGAME_COUNTDOWN, winGameCountdown );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUMTAPS_UNTIL_NEXT_TOKEN, numTapsUntilNextToken );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUMTAPSUNTILTOKEN_LAST_INDEX, randomishNumTapsBetweenTokensLastIndex );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUMBLISS_UNTIL_NEXT_MINI, numBlissUntilNextMini );
+		Gardavio.PlayerPrefsFast.SetInt( MeUtils.PLAYER_PREF_NUMBLISS_LAST_INDEX, randomishNumBlissBetweenMinisLastIndex );
+		for( int i = 0; i < upgradesAll.Count; i++ )
+		{
+			upgradesAll[i].SavePlayerPrefs();
+		}
+
 		theUI.SavePlayerPrefs();
 		player.SavePlayerPrefs();
 		spawner.SavePlayerPrefs();
@@ -2385,6 +2418,46 @@ public class GameManager : MonoBehaviour
 		ballGameNumGamesPlayed = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUM_GAMES_PLAYED, ballGameNumGamesPlayed );
 		
 		adHasMadeRealPurchaseBefore = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_AD_MADE_PURCHASE_BEFORE, adHasMadeRealPurchaseBefore );
+
+		karmaCurrentBonus = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_KARMA_CURRENT_BONUS, karmaCurrentBonus );
+		karmaNumResets = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_KARMA_NUMRESETS, karmaNumResets );
+		tokensAvailable = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUMTOKENS, tokensAvailable );
+		happyJuiceAvailable = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUMBOOSTS, happyJuiceAvailable );
+		happyJuiceHasObtainedFirstJuice = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_HAPPYJUICE_FIRST_OBTAINED, happyJuiceHasObtainedFirstJuice );
+		cumTotalTaps = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_TOTAL_TAPS, cumTotalTaps );
+		numTapsWhenLastLeveled = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_TAPS_WHEN_LEVELED, numTapsWhenLastLeveled );
+		numTapsToAchieveLastLevel = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUM_TAPS_FOR_LAST_LEVEL, numTapsToAchieveLastLevel );
+		cumTotalTapScore = double.Parse( Gardavio.PlayerPrefsFast.GetString( MeUtils.PLAYER_PREF_TOTAL_TAPSCORE, "0" ) );
+		cumTotalAutoScore = double.Parse( Gardavio.PlayerPrefsFast.GetString( MeUtils.PLAYER_PREF_TOTAL_AUTOSCORE, "0" ) );
+		cumMiniGameScore = double.Parse( Gardavio.PlayerPrefsFast.GetString( MeUtils.PLAYER_PREF_TOTAL_MINIGAMESCORE, "0" ) );
+		blissIsActive = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_BLISS_IS_ACTIVE, blissIsActive );
+		if( blissIsActive )
+		{
+			blissCountDownDuring = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_BLISS_COUNTER, blissCountDownDuring );
+		}
+		else
+		{
+			blissCountDownBefore = (int)Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_BLISS_COUNTER, blissCountDownBefore );
+		}
+		miniIsActive = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_MINI_IS_ACTIVE, miniIsActive );
+		if( miniIsActive )
+		{
+			miniCountDownDuring = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_MINI_COUNTER, miniCountDownDuring );
+		}
+		else
+		{
+			miniCountDownBefore = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_MINI_COUNTER, miniCountDownBefore );
+		}
+		happyJuiceIsActive = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_HAPPYJUICE_IS_ACTIVE, happyJuiceIsActive );
+		happyJuiceCountdownTimer = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_HAPPYJUICE_COUNTER, happyJuiceCountdownTimer );
+		winGameIsActive = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_WINGAME_IS_ACTIVE, winGameIsActive );
+		winGameFinishedIsActive = Gardavio.PlayerPrefsFast.GetBool( MeUtils.PLAYER_PREF_WINGAME_FINISHED, winGameFinishedIsActive );
+		winGameNumTimes = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_WINGAME_NUMTIMES, winGameNumTimes );
+		winGameCountdown = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_WINGAME_COUNTDOWN, winGameCountdown );
+		numTapsUntilNextToken = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUMTAPS_UNTIL_NEXT_TOKEN, numTapsUntilNextToken );
+		randomishNumTapsBetweenTokensLastIndex = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUMTAPSUNTILTOKEN_LAST_INDEX, randomishNumTapsBetweenTokensLastIndex );
+		numBlissUntilNextMini = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUMBLISS_UNTIL_NEXT_MINI, numBlissUntilNextMini );
+		randomishNumBlissBetweenMinisLastIndex = Gardavio.PlayerPrefsFast.GetInt( MeUtils.PLAYER_PREF_NUMBLISS_LAST_INDEX, randomishNumBlissBetweenMinisLastIndex );
 		floatyManager.LoadPrefsAndConfigure();
 		theUI.LoadPrefsAndConfigure();
 		player.LoadPrefsAndConfigure();

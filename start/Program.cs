@@ -29,6 +29,11 @@ public static class Program
 				break;
 			}
 		}
+		// Leaving the program sends the game to the background, which saves it.
+		if( !Application.quitRequested )
+		{
+			Engine.Pause( true );
+		}
 		return 0;
 	}
 }
