@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using UnityEngine;
 
 // Runs the start program's session in the test: the scene it builds, its typed commands, and
@@ -12,8 +15,21 @@ public sealed class Play : IDisposable
 	readonly StringWriter output = new StringWriter();
 	readonly TextWriter console = Console.Out;
 
-	public Play( string dataDir = null, int seed = 1 )
+	// A port of this machine where nothing listens: the settings poll finds no server there.
+	static readonly IWebProxy noServer = new WebProxy( "http://127.0.0.1:" + FreePort() );
+
+	static int FreePort()
 	{
+		TcpListener listener = new TcpListener( IPAddress.Loopback, 0 );
+		listener.Start();
+		int port = ( (IPEndPoint)listener.LocalEndpoint ).Port;
+		listener.Stop();
+		return port;
+	}
+
+	public Play( string dataDir = null, int seed = 1, IWebProxy settingsServer = null )
+	{
+		HttpClient.DefaultProxy = settingsServer ?? noServer;
 		this.dataDir = dataDir ?? Path.Combine( Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString( "N" ) );
 		Console.SetOut( output );
 		session = new GameSession( this.dataDir, seed );

@@ -201,8 +201,6 @@ namespace UnityEngine
 	// error and text wait for the answer; a coroutine that yields a WWW resumes once it has come.
 	public class WWW
 	{
-		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-
 		readonly Task request;
 		string error_;
 		string text_ = "";
@@ -216,6 +214,9 @@ namespace UnityEngine
 		{
 			try
 			{
+				// A client per request, so the proxy in force (http_proxy, or HttpClient.DefaultProxy)
+				// is the one used.
+				using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
 				using (HttpResponseMessage response = await client.GetAsync(url))
 				{
 					text_ = await response.Content.ReadAsStringAsync();
