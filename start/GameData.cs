@@ -110,7 +110,7 @@ public static class GameData
 	// the TAP upgrade.
 	public static Upgrade AddUpgrades( Transform parent, Func<Sprite> icon )
 	{
-		Upgrade.MenuType taps = Upgrade.MenuType.TAPS, autos = Upgrade.MenuType.AUTO, specials = Upgrade.MenuType.SPECIAL;
+		Upgrade.MenuType taps = Upgrade.MenuType.TAPS, specials = Upgrade.MenuType.SPECIAL;
 
 		Upgrade tap = Add( parent, icon, "Tap", Upgrade.UpgradeType.TAP, taps, 1, new double[] { 1, 2, 3, 5, 8, 12, 17, 23, 30, 40 }, Grow( 100, 1.6, 20 ), 69 );
 		tap.levelPreReqPerRank = new[] { 1, 1, 2, 3 };
