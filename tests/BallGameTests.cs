@@ -34,6 +34,29 @@ public class BallGameTests
 	}
 
 	[Fact]
+	public void ASmashedRedBreaksIntoGlassPiecesThatFlyToTheirTargets()
+	{
+		using( Play play = new Play() )
+		{
+			play.Do( "press ballStartBtn", "wait 2" );
+			play.Tap( play.balls.ballsActive.Single().transform.position );
+			ExplodeGlass glass = play.balls.explodeGlassEffects.Single( e => e.isActive );
+			ExplodeGlassUnit piece = glass.explosionUnits[7];
+			Assert.Equal( 25, glass.explosionUnits.Length );
+
+			play.Do( "wait 0.1" );
+			Vector3 moving = glass.verts[piece.topLeftIndex];
+			Assert.NotEqual( piece.startTopLeftPos.x, moving.x );
+			Assert.NotEqual( piece.targetTopLeftPos.x, moving.x );
+
+			play.Do( "wait 1" );
+			Assert.False( glass.isActive );
+			Assert.Equal( piece.targetTopLeftPos.x, glass.verts[piece.topLeftIndex].x, 4 );
+			Assert.Equal( piece.targetBotRightPos.y, glass.verts[piece.topLeftIndex + 3].y, 4 );
+		}
+	}
+
+	[Fact]
 	public void TappingANonRedEndsTheGameAndTheEndMenuFliesInWithTheScore()
 	{
 		using( Play play = new Play() )
