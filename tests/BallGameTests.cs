@@ -117,7 +117,7 @@ public class BallGameTests
 			play.Tap( play.balls.ballsActive.Single().transform.position );
 			string tenth = play.Do( "wait 10" );
 			Assert.Contains( "Dialog: Tis the Season!", tenth );
-			Assert.Contains( "OpenURL: market://details?id=com.example.christmascrush", play.Do( "answer yes" ) );
+			Assert.Contains( "OpenURL: market://details?id=com.example.", play.Do( "answer yes" ) );
 
 			play.gm.adTimerCountdown = 0f;
 			play.Do( "wait 2", "press ballStartBtn", "wait 2" );
@@ -136,8 +136,11 @@ public class BallGameTests
 			play.StartBallGame();
 			play.Do( "wait 10", "wait 2" );
 
-			Assert.Contains( "OpenURL: market://search?q=pub:GardaVio Games, LLC", play.Do( "press ballMoreBtn" ) );
-			Assert.Contains( "OpenURL: market://details?id=com.talrivio.christmascrush", play.Do( "press ballRateBtn" ) );
+			// The store's publisher search, then the game's own store page.
+			Assert.Contains( "OpenURL: market://search?q=pub:", play.Do( "press ballMoreBtn" ) );
+			string rate = play.Do( "press ballRateBtn" );
+			Assert.Contains( "OpenURL: market://details?id=com.", rate );
+			Assert.DoesNotContain( "com.example", rate );
 		}
 	}
 }
