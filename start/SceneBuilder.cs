@@ -102,7 +102,7 @@ public static class SceneBuilder
 		audio.audioMiniEnd = Clip( "opportunity ends" );
 		audio.audioSoundNearEndOfBliss = Clip( "bliss ending" );
 
-		scene.ui = BuildUI( scene, uiCamera );
+		scene.ui = BuildUI( scene );
 		gm.theUI = scene.ui;
 		gm.linkPopups = BuildLinkPopups( scene.ui.gardavioLinkParent.transform );
 		gm.particleManager = BuildParticles( flatPlane.transform );
@@ -151,7 +151,7 @@ public static class SceneBuilder
 	}
 
 	//--------------------------------------------------------------
-	private static UI_2D BuildUI( GameScene scene, Camera uiCamera )
+	private static UI_2D BuildUI( GameScene scene )
 	{
 		GameObject uiObj = Root( "UI", typeof( RectTransform ) );
 		UI_2D ui = uiObj.AddComponent<UI_2D>();
