@@ -55,7 +55,8 @@ public class TutorialManager : MonoBehaviour
 		int highestMinLevelFoundIndex = currentAnimDataIndex;
 		// The scan starts at the saved index and picks the eligible step with the highest
 		// minLvlReq, so earlier steps of lower levels are skipped over.
-		for ( int i = currentAnimDataIndex; i < numAnimsData 
+		int i;
+		for ( i = currentAnimDataIndex; i < numAnimsData 
         	                              && tutorialAnimData[ i ].minLvlReq <= currentLevel; i++ ) {
 			
 			TutorialAnimData tempAnimData = tutorialAnimData[ i ];
@@ -84,9 +85,9 @@ public class TutorialManager : MonoBehaviour
 		}
 		
 		if ( foundActiveAnim == false ) {
-			// Nothing found moves the index past the end, so later scans run no steps until
-			// DoKarmaResetGame.
-			currentAnimDataIndex = numAnimsData;
+			// Nothing found moves the index to the first step above the current level, so a
+			// later level's scan finds its steps.
+			currentAnimDataIndex = i;
 		}
 		else {
 			currentAnimDataIndex = highestMinLevelFoundIndex;

@@ -23,6 +23,25 @@ public class StartTests
 	}
 
 	[Fact]
+	public void TheLevelTwoTutorialTextShowsAfterTheLevelOneReminderIsDone()
+	{
+		using( Play play = new Play() )
+		{
+			play.Do( "wait 5" );
+			for( int i = 0; i < 25; i++ )
+			{
+				play.Do( "tap 0 0", "wait 0.3" );
+			}
+			play.Do( "wait 8" );
+			play.Buy( "Tap" );
+			play.Buy( "Tap" );
+
+			Assert.Equal( 2, play.gm.curLevel );
+			Assert.Contains( "bonusTotalText \"Level 2! / New upgrades!\"", play.Do( "wait 1", "look" ) );
+		}
+	}
+
+	[Fact]
 	public void EscapeQuits()
 	{
 		using( Play play = new Play() )
