@@ -974,9 +974,7 @@ public class Upgrade  : MonoBehaviour {
 		else
 		{
 				double lastVal = values[len-1];
-				// Here diff is 0 at the first rank past the array, so that rank repeats the last
-				// value, or adds nothing in addition mode.
-				int diff = upgradeCount - len; // e.g. if length is 8 and rank 9 your diff is 1
+				int diff = upgradeCount - len + 1; // e.g. if length is 8 and rank 9 your diff is 1
 	
 				if (howValueIncreases == HowValueIncreasesPastArray.ORIGINAL_PERCENT_BASED)
 				{

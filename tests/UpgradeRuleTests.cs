@@ -43,6 +43,17 @@ public class UpgradeRuleTests
 	}
 
 	[Fact]
+	public void TheFirstRankPastTheValuesTableAlreadyAddsToTheLastValue()
+	{
+		using( Play play = new Play() )
+		{
+			Upgrade tap = play.Upgrade( "Tap" );
+			Assert.Equal( 40.0, tap.ComputeCurrentValueInternal( 9 ) );
+			Assert.Equal( 50.0, tap.ComputeCurrentValueInternal( 10 ) );
+		}
+	}
+
+	[Fact]
 	public void TheLevelGoesPastTheTableAndANegativeGrantCountsAgainFromLevelOne()
 	{
 		using( Play play = new Play() )
