@@ -324,7 +324,7 @@ public static class SceneBuilder
 		panel.uiTitleText = UIObject( "uiTitleText " + index, go.transform, new Vector2( 0f, 40f ) ).AddComponent<Text>();
 		panel.uiDescText = UIObject( "uiDescText " + index, go.transform, new Vector2( 0f, -10f ) ).AddComponent<Text>();
 		GameObject button = UIObject( "uiButton " + index, go.transform, new Vector2( 200f, 0f ) );
-		button.AddComponent<Image>();
+		panel.uiButtonImage = button.AddComponent<Image>();
 		panel.uiButton = button.AddComponent<Button>();
 		panel.uiButtonText = UIObject( "uiButtonText " + index, button.transform, Vector2.zero ).AddComponent<Text>();
 		panel.uiBorderBar = UIObject( "uiBorderBar " + index, go.transform, new Vector2( 0f, -80f ) ).AddComponent<Image>();

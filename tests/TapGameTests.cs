@@ -106,6 +106,22 @@ public class TapGameTests
 	}
 
 	[Fact]
+	public void TheDebugXpButtonLevelsUpBeforeAnyUpgradeMenuWasOpened()
+	{
+		using( Play play = new Play() )
+		{
+			play.Do( "wait 5" );
+			for( int i = 0; i < 8; i++ )
+			{
+				play.Do( "tap 0 0" );
+			}
+			string look = play.Do( "press DoTestPlusXP", "press DoTestPlusXP", "press DoTestPlusXP", "wait 5", "look" );
+
+			Assert.Contains( "levelText \"Level " + play.gm.curLevel + "\"", look );
+		}
+	}
+
+	[Fact]
 	public void AfterTheTokensUpgradeTapsReleaseATokenThatFliesToTheSpecialsButton()
 	{
 		using( Play play = new Play() )
