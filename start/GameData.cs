@@ -139,8 +139,6 @@ public static class GameData
 
 		Add( parent, icon, "Auto Multiplier", Upgrade.UpgradeType.AUTO_MULTIPLIER, specials, 10, new double[] { 1, 2, 3, 4, 5 }, Grow( 50000, 4, 4 ), 4 );
 		Add( parent, icon, "Tokens From Taps", Upgrade.UpgradeType.TOKENS_FROM_TAPS_1, specials, 3, new double[] { 0, 1 }, new double[] { 3000 }, 1 ).displayDescBase = "Taps now and then release a token";
-		Add( parent, icon, "Tokens From Bliss", Upgrade.UpgradeType.TOKENS_FROM_BLISS_1, specials, 7, new double[] { 0, 1 }, new double[] { 15000 }, 1 );
-		Add( parent, icon, "Tokens From Opportunity", Upgrade.UpgradeType.TOKENS_FROM_MINIGAME_1, specials, 9, new double[] { 0, 1 }, new double[] { 30000 }, 1 );
 		Consumable( Add( parent, icon, "Fireworks", Upgrade.UpgradeType.SPECIAL_BOOSTS_1, specials, 3, new double[] { 1 }, new double[] { 2000 }, 9999 ) );
 		Consumable( Add( parent, icon, "Fireworks x3", Upgrade.UpgradeType.SPECIAL_BOOSTS_3_PACK, specials, 5, new double[] { 3 }, new double[] { 5000 }, 9999 ) );
 		Consumable( Add( parent, icon, "Fireworks x9", Upgrade.UpgradeType.SPECIAL_BOOSTS_9_PACK, specials, 8, new double[] { 9 }, new double[] { 12000 }, 9999 ) );

@@ -127,6 +127,9 @@ public class TapGameTests
 		using( Play play = new Play() )
 		{
 			play.Do( "wait 5", "press DoTestBigMoney", "press DoTestPlusXP", "wait 0.1" );
+			// Only tokens from taps is offered: nothing gives tokens from bliss or the minigame.
+			Assert.Null( play.gm.upgradeTokensFromBliss1 );
+			Assert.Null( play.gm.upgradeTokensFromMinigame1 );
 			play.Buy( "Tokens From Taps" );
 			for( int i = 0; i < 10; i++ )
 			{
