@@ -338,7 +338,7 @@ public class GameManager : MonoBehaviour
 	public List<MinigameBase> minigames;
 	public MinigameBase curMinigame;
 	[HideInInspector]
-	public bool miniIsEnabled = true;
+	public bool miniIsEnabled = false;
 	[HideInInspector]
 	public bool miniIsActive = false;
 	public float miniTimeBetween = 200.0f;

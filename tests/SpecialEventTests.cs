@@ -46,6 +46,9 @@ public class SpecialEventTests
 			string end = play.Do( "wait 10", "look" );
 			Assert.False( play.gm.blissIsActive );
 			Assert.Contains( "bonusTotalText \"Bliss!!! / " + play.gm.blissCurCumulativeTotal + "\"", end );
+			// Opportunity is not bought, so no round follows the bliss.
+			play.Do( "wait 5" );
+			Assert.False( play.gm.miniIsActive );
 		}
 	}
 
