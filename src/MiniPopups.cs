@@ -116,8 +116,8 @@ public class MiniPopups : MinigameBase
 		if ( testTimeUntilNextSpawn <= 0.0f )
 		{
             // A new popup is only spawned while the remaining countdown can outlast a full popup
-            // life, or while the minigame is active.
-            if ( GameManager.Inst().miniCountDownDuring > lengthofPopupLife || GameManager.Inst().miniIsActive )
+            // life, or while the minigame or the win sequence is active.
+            if ( GameManager.Inst().miniCountDownDuring > lengthofPopupLife || GameManager.Inst().miniIsActive || GameManager.Inst().winGameIsActive )
             {
                 // The next delay is 0.3x to 1.5x the base; with 0.5 that gives 0.15 to 0.75
                 // seconds.

@@ -77,6 +77,24 @@ public class SpecialEventTests
 	}
 
 	[Fact]
+	public void TheWinSequenceDropsItsIconsAlsoAfterAnOpportunityRound()
+	{
+		using( Play play = Rich( 4 ) )
+		{
+			play.Buy( "Opportunity" );
+			play.Buy( "Opportunity Anytime" );
+			play.Do( "wait 27" );
+			Assert.False( play.gm.miniIsActive );
+			play.gm.AddExpFromUpgrade( play.gm.expPerLevel.Sum() );
+			play.Do( "wait 0.1" );
+
+			play.Buy( "Win The Game" );
+			play.Do( "wait 7" );
+			Assert.NotEmpty( ( (MiniPopups)play.gm.curMinigame ).objTappables );
+		}
+	}
+
+	[Fact]
 	public void TheBoostButtonStartsFireworksThatMultiplyTapsUntilTheirTimeIsUp()
 	{
 		using( Play play = Rich( 1 ) )
