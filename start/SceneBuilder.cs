@@ -109,6 +109,7 @@ public static class SceneBuilder
 		gm.floatyManager = BuildFloatyTexts( scene.ui.transform );
 		gm.tutorialManager = BuildTutorial();
 		gm.ballManager = BuildBallGame();
+		flatPlaneNormal.SetColor( "_MainColor", gm.ballManager.menuBackgroundColor );
 		gm.player = BuildHappy();
 		gm.spawner = BuildSpawner();
 

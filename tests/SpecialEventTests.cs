@@ -136,6 +136,7 @@ public class SpecialEventTests
 			Assert.True( play.gm.winGameFinishedIsActive );
 			Assert.Equal( 500, play.gm.tokensAvailable );
 			Assert.Contains( play.Upgrade( "Play Again" ), play.gm.theUI.upgradeDataSpecials.upgradesActive );
+			Assert.Contains( "background: (0.10, 0.10, 0.30)", play.Do( "look" ) );
 		}
 	}
 
