@@ -2506,8 +2506,7 @@ public class GameManager : MonoBehaviour
 	
 	/// <summary>
 	/// Expects exactly five '='-separated fields: status, ad seconds, native share, Heyzap share,
-	/// third-network share. Any other count rejects the whole reply, and a rejected reply is
-	/// asked again in 10 minutes.
+	/// third-network share. Any other count rejects the whole reply.
 	/// </summary>
 	void ProcessServerText( string theText )
 	{
@@ -2516,7 +2515,6 @@ public class GameManager : MonoBehaviour
 		if( theText == string.Empty || tokens.Length != 5 )
 		{
 			Debug.LogError( "ERROR - Unexpected return value from server. Incorrect number of tokens["+tokens.Length+"]");
-			countDownToPollServer = 600.0f; // try again in 10 minutes
 		}
 		else
 		{
@@ -2654,7 +2652,6 @@ public class GameManager : MonoBehaviour
 			else if( !isCorrect )
 			{
 				Debug.LogError("ERROR - Failed communication with server["+errorMsg+"]");
-				countDownToPollServer = 600.0f; // try again in 10 minutes
 			}
 		}
 	}

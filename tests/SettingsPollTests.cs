@@ -50,12 +50,12 @@ public class SettingsPollTests
 	}
 
 	[Theory]
-	[InlineData( "STATUS_GOOD=300=0.5=0.4", "Incorrect number of tokens[4]", true )]
-	[InlineData( "STATUS_DOWN=300=0.5=0.4=0.1", "INCORRECT STATUS", true )]
-	[InlineData( "STATUS_GOOD=300=half=0.4=0.1", "TOKEN[half] NOT A NUMBER", true )]
-	[InlineData( "STATUS_GOOD=5=0.5=0.4=0.1", null, false )]
-	[InlineData( null, "WWW error", true )]
-	public void ABadReplyOrNoServerKeepsTheSettings( string reply, string logged, bool retriesInTenMinutes )
+	[InlineData( "STATUS_GOOD=300=0.5=0.4", "Incorrect number of tokens[4]" )]
+	[InlineData( "STATUS_DOWN=300=0.5=0.4=0.1", "INCORRECT STATUS" )]
+	[InlineData( "STATUS_GOOD=300=half=0.4=0.1", "TOKEN[half] NOT A NUMBER" )]
+	[InlineData( "STATUS_GOOD=5=0.5=0.4=0.1", null )]
+	[InlineData( null, "WWW error" )]
+	public void ABadReplyOrNoServerKeepsTheSettings( string reply, string logged )
 	{
 		using( Server server = reply == null ? null : new Server( reply ) )
 		using( Play play = new Play( settingsServer: server?.proxy ) )
@@ -72,7 +72,8 @@ public class SettingsPollTests
 			{
 				Assert.DoesNotContain( "ERROR", polled );
 			}
-			Assert.Equal( retriesInTenMinutes ? 600f : 7200f, play.gm.countDownToPollServer, 0 );
+			// Only a failed request is asked again in 10 minutes; a reply waits for the next poll.
+			Assert.Equal( reply == null ? 600f : 7200f, play.gm.countDownToPollServer, 0 );
 		}
 	}
 }
