@@ -1296,8 +1296,9 @@ public class GameManager : MonoBehaviour
 		{
 			autoScoreCountDown = autoScoreTimeBetweenUpdates;
 			// Pays the per-second rate in half-second chunks. Example: 10/s gives 5 points each
-			// 0.5s.
-			double points = scoreCurSmilesPerSecond * autoScoreTimeBetweenUpdates;
+			// 0.5s. The rate already holds the karma bonus that IncrementAutoScore adds, so it is
+			// taken out here first.
+			double points = scoreCurSmilesPerSecond * autoScoreTimeBetweenUpdates / ( 1.0 + karmaCurrentBonus );
 			
 			IncrementAutoScore( points );
 		}

@@ -42,6 +42,14 @@ public class TapGameTests
 			Assert.Equal( 1.0, play.gm.scoreCurSmilesPerSecond );
 			Assert.Contains( "scorePerSecTextNew \"1 / Sec\"", look );
 			Assert.Equal( 303.0, play.gm.scoreCurrent - before, 0 );
+
+			// With a karma bonus the stipend and the shown rate double, and the rate is paid once.
+			play.gm.karmaCurrentBonus = 1f;
+			play.gm.ReCalcAutoWWWValue();
+			before = play.gm.scoreCurrent;
+			look = play.Do( "wait 3", "look" );
+			Assert.Contains( "scorePerSecTextNew \"2 / Sec\"", look );
+			Assert.Equal( 606.0, play.gm.scoreCurrent - before, 0 );
 		}
 	}
 
