@@ -54,10 +54,8 @@ public class TutorialAnimData : MonoBehaviour {
 		
 		GameManager gm = GameManager.Inst();
 		
-		// This requires minLvlReq to be at least the current level, the opposite sense of the
-		// minLvlReq <= level loop bound in TutorialManager, so a step is eligible there only when
-		// minLvlReq equals the current level.
-		bool result = ( minLvlReq >= gm.curLevel && ( maxLvlReq < 0 || maxLvlReq >= gm.curLevel ) );
+		// Eligible from minLvlReq on, up to maxLvlReq when one is set.
+		bool result = ( minLvlReq <= gm.curLevel && ( maxLvlReq < 0 || maxLvlReq >= gm.curLevel ) );
 		return result;
 	}
 	

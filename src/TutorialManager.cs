@@ -61,9 +61,9 @@ public class TutorialManager : MonoBehaviour
 			
 			TutorialAnimData tempAnimData = tutorialAnimData[ i ];
 			
-			// SHOW_HAPPY steps trigger the player's return to normal each time they are scanned,
-			// whether or not they are chosen.
-			if ( tempAnimData.myType == TutorialAnimData.AnimType.SHOW_HAPPY && tempAnimData.minLvlReq <= currentLevel ) {
+			// A SHOW_HAPPY step not yet performed triggers the player's return to normal when it is
+			// scanned, whether or not it is chosen.
+			if ( tempAnimData.myType == TutorialAnimData.AnimType.SHOW_HAPPY && tempAnimData.minLvlReq <= currentLevel && !tempAnimData.hasPerformedAction ) {
 				
 				// This indicates we're setting the player in motion
 				gm.player.DoWinGameReturnToNormal( tempAnimData.totalDuration );

@@ -12,6 +12,8 @@ public class StartTests
 		{
 			Assert.Contains( "FIRST RUN", play.Output );
 			Assert.Equal( 0f, play.gm.player.transform.localScale.x );
+			// Happy grows while the show step lasts, not after it.
+			Assert.Contains( "happy: (0.00, 0.00) scale 1.00", play.Do( "wait 2.5", "look" ) );
 
 			string look = play.Do( "wait 5", "look" );
 
@@ -38,6 +40,11 @@ public class StartTests
 
 			Assert.Equal( 2, play.gm.curLevel );
 			Assert.Contains( "bonusTotalText \"Level 2! / New upgrades!\"", play.Do( "wait 1", "look" ) );
+		}
+		using( Play play = new Play() )
+		{
+			// A level past the step's own still shows it.
+			Assert.Contains( "bonusTotalText \"Level 2! / New upgrades!\"", play.Do( "press DoTestPlusXP", "wait 1", "look" ) );
 		}
 	}
 
