@@ -821,6 +821,11 @@ public class UI_2D : MonoBehaviour
             tweenScoreUpgrading.DoUpdate(deltaTime);
         }
 
+        if (tweenLevelUp.isInProgress)
+        {
+            tweenLevelUp.DoUpdate(deltaTime);
+        }
+
         // The score backdrop appears the first time the score passes 0.1. isScoreShowing then
         // stays true until a reset or a win clears it, so the appear tween starts only once.
         if (!isScoreShowing && gm.ballManager.gameScore > 0.1f)

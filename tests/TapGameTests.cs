@@ -110,6 +110,12 @@ public class TapGameTests
 			Assert.True( play.gm.scoreCurrent >= 1e12 );
 			play.Do( "press DoTestZeroMoney" );
 			Assert.True( play.gm.scoreCurrent < 1000 );
+
+			// The flash ends, and a later level-up flashes again.
+			play.Do( "wait 3" );
+			Assert.NotEqual( Color.yellow, play.session.scene.ui.levelText.color );
+			play.Do( "press DoTestPlusXP", "wait 0.1" );
+			Assert.Equal( Color.yellow, play.session.scene.ui.levelText.color );
 		}
 	}
 
