@@ -357,8 +357,6 @@ public class Upgrade  : MonoBehaviour {
 
 		gg.ResetTimeSinceUserAction();
 
-		// USES_TOKENS has no case here, so it never sets didAfford and always takes the
-		// can't-afford path.
 		switch (myCostType)
 		{
 			case CostType.NORMAL:
@@ -368,6 +366,14 @@ public class Upgrade  : MonoBehaviour {
 				{
 					gg.theUI.FlashScoreUpgrading();
 					gg.DecrementScoreViaPurchase(nextUpgradeCost);
+					didAfford = true;
+				}
+				break;
+
+			case CostType.USES_TOKENS:
+				if (gg.tokensAvailable >= (int)nextUpgradeCost)
+				{
+					gg.DecrementTokens(nextUpgradeCost);
 					didAfford = true;
 				}
 				break;

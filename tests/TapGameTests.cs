@@ -160,6 +160,15 @@ public class TapGameTests
 			FloatyUpgradeText flying = play.gm.floatyManager.myUpgradeTexts.Single( t => t.isEnabled );
 			Assert.Equal( FloatyUpgradeText.WhichType.FREEBIE_TOKEN, flying.myType );
 			Assert.Equal( play.session.scene.ui.menuSpecialButton.transform.position.x, flying.endPosition.x );
+
+			// An upgrade priced in tokens is paid with them.
+			Upgrade boost = play.Upgrade( "Fireworks" );
+			boost.myCostType = global::Upgrade.CostType.USES_TOKENS;
+			boost.upgradeCosts = new double[] { 1 };
+			boost.ComputeNextCost();
+			play.Buy( "Fireworks" );
+			Assert.Equal( 0, play.gm.tokensAvailable );
+			Assert.Equal( 1, boost.numTimesUpgraded );
 		}
 	}
 }
