@@ -984,7 +984,7 @@ public class Upgrade  : MonoBehaviour {
 	
 				if (howValueIncreases == HowValueIncreasesPastArray.ORIGINAL_PERCENT_BASED)
 				{
-					val = lastVal * ComputeSafePower(valuePercentIncreasePerRankPastValues, diff);
+					val = lastVal * ComputeSafePower(valuePercentIncreasePerRankPastValues, diff - 1);
 				}
 				else
 				{
@@ -996,15 +996,14 @@ public class Upgrade  : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The power is applied in chunks of at most 40 so the float Pow never overflows. The base used
-	/// is always costPercentIncreasePerRankPastCosts, not the value passed in, and the value is
-	/// only multiplied with the result.
+	/// The power is applied in chunks of at most 40 so the float Pow never overflows. The value is
+	/// the base and is multiplied in once more, so the result is value to the power + 1.
 	/// </summary>
 	public double ComputeSafePower(double value, int power){
 		double mod = 1.0;
 		for (int i = 0; i < power; i += 40){ // avoid out of range
 			float bonus = Mathf.Min(power - i, 40);
-			mod *= Mathf.Pow((float)costPercentIncreasePerRankPastCosts, bonus);
+			mod *= Mathf.Pow((float)value, bonus);
 		}
 		return value * mod;
 	}

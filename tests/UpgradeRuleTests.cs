@@ -50,6 +50,12 @@ public class UpgradeRuleTests
 			Upgrade tap = play.Upgrade( "Tap" );
 			Assert.Equal( 40.0, tap.ComputeCurrentValueInternal( 9 ) );
 			Assert.Equal( 50.0, tap.ComputeCurrentValueInternal( 10 ) );
+
+			// Percent growth multiplies by the value's own rate once a rank.
+			tap.howValueIncreases = global::Upgrade.HowValueIncreasesPastArray.ORIGINAL_PERCENT_BASED;
+			tap.valuePercentIncreasePerRankPastValues = 2;
+			Assert.Equal( 80.0, tap.ComputeCurrentValueInternal( 10 ) );
+			Assert.Equal( 160.0, tap.ComputeCurrentValueInternal( 11 ) );
 		}
 	}
 
