@@ -81,6 +81,7 @@ public class UI_UpgradePanel : MonoBehaviour
 			uiButtonText.color = buttonTextColor;
 
 			uiButtonImage.sprite = buttonSprite;
+			uiButtonImage.color = buttonColor;
 
 			// The token icon is switched off on every refresh and switched back on only by the
 			// USES_TOKENS case, so it never lingers after the cost type changes.

@@ -69,6 +69,7 @@ public class TapGameTests
 			string menu = play.Do( "press menuTapsButton", "look" );
 			Assert.Contains( "upgradeTitleText \"TAPS\"", menu );
 			Assert.Contains( "uiDescText 0 \"Increase TAP to 2\"; uiButtonText 0 \"100\"", menu );
+			Assert.Equal( Color.cyan, play.session.scene.ui.upgradePanels[0].uiButtonImage.color );
 
 			Upgrade tap = play.Upgrade( "Tap" );
 			double score = play.gm.scoreCurrent;
