@@ -350,7 +350,7 @@ public class MeUtils : MonoBehaviour
         if (zTens > 0 || zNine > 99)
         {
             if (!limitMaxDigits)
-                sVal = string.Empty + zTens + "," + sQuadrn + ","  + sTrillions + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (zTens == 0 ? string.Empty + zNine : zTens + "," + sQuadrn) + ","  + sTrillions + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
             else
             {
                 if (zTens == 0)
@@ -362,7 +362,7 @@ public class MeUtils : MonoBehaviour
         else if(zNine > 0 || zSeven > 99)
         {
             if (!limitMaxDigits)
-                sVal = string.Empty + zNine + "," + sTrillions + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (zNine == 0 ? string.Empty + zSeven : zNine + "," + sTrillions) + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
             else
             {
                 if (zNine == 0)
@@ -374,7 +374,7 @@ public class MeUtils : MonoBehaviour
         else if(zSeven > 0 || billion > 99)
         {
             if (!limitMaxDigits)
-                sVal = string.Empty + zSeven + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (zSeven == 0 ? string.Empty + billion : zSeven + "," + sBillions) + "," + sMillions + "," + sThousands + "," + sOnes;
             else
             {
                 if (zSeven == 0)
@@ -386,7 +386,7 @@ public class MeUtils : MonoBehaviour
         else if(billion > 0 || million > 99)
         {
             if (!limitMaxDigits)
-                sVal = string.Empty + billion + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (billion == 0 ? string.Empty + million : billion + "," + sMillions) + "," + sThousands + "," + sOnes;
             else
             {
                 if (billion == 0)

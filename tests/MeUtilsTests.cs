@@ -14,6 +14,10 @@ public class MeUtilsTests
 	[InlineData(1020304.0, false, true, "1,020,304")]
 	// From 100 million up: the two or three leading groups with a unit letter, or all groups.
 	[InlineData(123456789.0, false, true, "123,456K")]
+	[InlineData(123456789.0, false, false, "123,456,789")]
+	[InlineData(123456789012.0, false, false, "123,456,789,012")]
+	[InlineData(123456789012345.0, false, false, "123,456,789,012,345")]
+	[InlineData(123456000000000000.0, false, false, "123,456,000,000,000,000")]
 	[InlineData(12345678901.0, false, true, "12,345,678K")]
 	[InlineData(12345678901.0, false, false, "12,345,678,901")]
 	[InlineData(123456789012.0, false, true, "123,456M")]
