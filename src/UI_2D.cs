@@ -172,11 +172,11 @@ public class UI_2D : MonoBehaviour
         PURCHASES
     }
     public static readonly int ANIM_DONOTHING = 0;
-    public static readonly string ANIM_NAME_DONOTHING = "UpgradePanel_Enter";
+    public static readonly string ANIM_NAME_DONOTHING = "DoNothing";
     public static readonly int ANIM_ENTER = 1;
-    public static readonly string ANIM_NAME_ENTER = "UpgradePanel_Dismiss";
+    public static readonly string ANIM_NAME_ENTER = "UpgradePanel_Enter";
     public static readonly int ANIM_DISMISS = 2;
-    public static readonly string ANIM_NAME_DISMISS = "DoNothing";
+    public static readonly string ANIM_NAME_DISMISS = "UpgradePanel_Dismiss";
 
     public Animator rootPanelAnimator = null;
 

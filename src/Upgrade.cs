@@ -1164,6 +1164,7 @@ public class Upgrade  : MonoBehaviour {
 		{
 			isCapped = true;
 			numTimesUpgraded = maxTimesUpgradable;
+			CheckNextRankAvailable(true);
 		}
 
 		ComputeCurrentValue();
