@@ -277,7 +277,7 @@ public class ExplodeParticleGraphic {
 			explosionMesh.uv = uvsTarget;
 			explosionGO.renderer.material.mainTexture = targetMaterial.mainTexture;
 		} else {
-			colorWeight = MeEasing.EaseInOut( animParam * 2.0f, MeEasingType.Quadratic );
+			colorWeight = MeEasing.EaseInOut( animParam > 0.5f ? 1.0f - (animParam - 0.5f) * 2.0f : animParam * 2.0f, MeEasingType.Quadratic );
 		}
 		explosionGO.renderer.material.SetFloat( "_ColorWeight", colorWeight );
 		

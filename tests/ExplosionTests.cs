@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +12,13 @@ public class ExplosionTests
 	static Material TexturedMaterial()
 	{
 		return new Material(Shader.Find("x")) { mainTexture = new Texture2D(64, 64) };
+	}
+
+	// The stand-in Material has no GetFloat; read the value the effect set.
+	static float MaterialFloat(GameObject go, string name)
+	{
+		var floats = (Dictionary<string, float>)typeof(Material).GetField("floats", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(go.renderer.material);
+		return floats[name];
 	}
 
 	static bool Near(Vector3 a, Vector3 b)
@@ -93,6 +102,8 @@ public class ExplosionTests
 			AssertQuad(fx.verts, p, fx.explosionUnits[p].targetTopLeftPos, fx.explosionUnits[p].targetBotRightDeltaPos);
 		}
 		AssertBounds(fx.verts, new Vector3(-65f, 70f, -9.5f), new Vector3(-35f, 90f, -9.5f));
+		// The colour flash that hides the texture swap has faded out again by the end.
+		Assert.Equal(0f, MaterialFloat(fx.explosionGO, "_ColorWeight"), 3);
 	}
 
 	[Fact]
