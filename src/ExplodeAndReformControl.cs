@@ -328,9 +328,8 @@ public class ExplodeAndReformControl
 		{
 			isUsingSourceUvs = false;
 
-			// Only that one frame uses this falloff; later frames take the else branch with
-			// percentComplete * 2 above 1, so what _ColorWeight gets after the swap depends on how
-			// the easing treats inputs past 1.
+			// The colour weight rises to 1 by the halfway point and falls back to 0 by the end,
+			// hiding the texture swap; later frames take the same falloff in the else branch.
 			colorPercent = MeEasing.EaseInOut( 1.0f - ( percentComplete - 0.5f ) * 2.0f, MeEasingType.Quadratic );
 
 			explosionMesh.uv = uvsTarget;
@@ -339,7 +338,7 @@ public class ExplodeAndReformControl
 		}
 		else
 		{
-			colorPercent = MeEasing.EaseInOut( percentComplete * 2.0f, MeEasingType.Quadratic );
+			colorPercent = MeEasing.EaseInOut( percentComplete > 0.5f ? 1.0f - ( percentComplete - 0.5f ) * 2.0f : percentComplete * 2.0f, MeEasingType.Quadratic );
 		}
 
 		explosionGO.renderer.material.SetFloat( "_ColorWeight", colorPercent );
