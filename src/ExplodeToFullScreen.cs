@@ -170,7 +170,7 @@ public class ExplodeToFullScreen : MonoBehaviour {
 		Vector3 topLeftStart;
 		// Units are numbered column by column: index = x * numUnitsHigh + y.
 		for( int xStepsIndex = 0; xStepsIndex < numUnitsWide; xStepsIndex++ ) {
-			currentStepXStart = -Vector3.right * (fullX / 2) + xPosPerUnit * (xStepsIndex-1);
+			currentStepXStart = -Vector3.right * (fullX / 2) + xPosPerUnit * xStepsIndex;
 			for( int yStepsIndex = 0; yStepsIndex < numUnitsHigh; yStepsIndex++ ) {
 				topLeftTarget = Vector3.up * (fullY / 2) - yPosPerUnit * (yStepsIndex+1);
 				

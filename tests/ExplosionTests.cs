@@ -138,6 +138,8 @@ public class ExplosionTests
 		}
 		Assert.True(lo.x <= -Screen.width / 2f && hi.x >= Screen.width / 2f);
 		Assert.True(lo.y <= -Screen.height / 2f && hi.y >= Screen.height / 2f);
+		// The first column starts on the left edge of the grid, which is 15% wider than the screen.
+		AssertNear(new Vector3(-Screen.width * 0.575f, Screen.height * 0.575f - fx.pixelsPerUnit, 0f), fx.explosionUnits[0].targetTopLeftPos);
 	}
 
 	[Fact]
