@@ -208,7 +208,7 @@ public class ExplodeToFullScreen : MonoBehaviour {
 				tris[trisIndex+5] = vertsIndex+3;
 				
 				Vector3 calculationVector = bottomLeftTarget - topLeftStart;
-				explosionUnits[index].velocity = new Vector3(calculationVector.y / timeToFinish, calculationVector.x / timeToFinish, 0.0f);
+				explosionUnits[index].velocity = new Vector3(calculationVector.x / timeToFinish, calculationVector.y / timeToFinish, 0.0f);
 				
 				index++;
 			}
