@@ -156,16 +156,16 @@ public class ExplosiveUIControl {
 					
 				// Each quad is padded by half a cell on every side, so it spans two cells and
 				// overlaps its neighbours. startTopLeftPos is this padded corner.
-				verts[vertsIndex+0] = currentStepXStart + topLeftTarget 
+				verts[vertsIndex+0] = currentStepXStart + bottomLeftTarget 
 									- 0.5f * xPosPerUnit 
 									- 0.5f * yPosPerUnit;
-				verts[vertsIndex+1] = nextStepXStart + topLeftTarget 
+				verts[vertsIndex+1] = nextStepXStart + bottomLeftTarget 
 									+ 0.5f * xPosPerUnit 
 									- 0.5f * yPosPerUnit;
-				verts[vertsIndex+2] = currentStepXStart + bottomLeftTarget 
+				verts[vertsIndex+2] = currentStepXStart + topLeftTarget 
 									- 0.5f * xPosPerUnit 
 									+ 0.5f * yPosPerUnit;
-				verts[vertsIndex+3] = nextStepXStart + bottomLeftTarget 
+				verts[vertsIndex+3] = nextStepXStart + topLeftTarget 
 									+ 0.5f * xPosPerUnit 
 									+ 0.5f * yPosPerUnit;
 				
