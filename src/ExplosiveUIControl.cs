@@ -155,7 +155,7 @@ public class ExplosiveUIControl {
 				explosionUnits[indexOfOverallStep].index = indexOfOverallStep;
 					
 				// Each quad is padded by half a cell on every side, so it spans two cells and
-				// overlaps its neighbours. startTopLeftPos is this padded corner.
+				// overlaps its neighbours. startTopLeftPos is the unpadded corner; Update pads it.
 				verts[vertsIndex+0] = currentStepXStart + bottomLeftTarget 
 									- 0.5f * xPosPerUnit 
 									- 0.5f * yPosPerUnit;
@@ -169,7 +169,7 @@ public class ExplosiveUIControl {
 									+ 0.5f * xPosPerUnit 
 									+ 0.5f * yPosPerUnit;
 				
-				explosionUnits[indexOfOverallStep].startTopLeftPos = verts[vertsIndex+0];
+				explosionUnits[indexOfOverallStep].startTopLeftPos = currentStepXStart + bottomLeftTarget;
 
 				// UVs are padded the same way but clamped to btnUV, so edge tiles never sample
 				// outside the button's rectangle.

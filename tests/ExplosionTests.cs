@@ -162,6 +162,10 @@ public class ExplosionTests
 			};
 			fx.Setup();
 			Vector3[] start = (Vector3[])fx.verts.Clone();
+			// With no time passed, Update keeps the quads where Setup laid them out.
+			fx.Update(0f);
+			for (int v = 0; v < start.Length; v++)
+				AssertNear(start[v], fx.verts[v]);
 
 			for (int i = 0; i < 60; i++)
 				fx.Update(fx.lifeTime / 60f);
