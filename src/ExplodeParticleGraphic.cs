@@ -60,8 +60,10 @@ public class ExplodeParticleGraphic {
 	}
 
 	public void Cleanup() {
+		GameObject.Destroy( explosionMesh );
 		explosionMesh = null;
 		if(explosionGO != null) {
+			GameObject.Destroy( explosionGO.renderer.material );
 			GameObject.Destroy( explosionGO );
 		}
 		explosionGO = null;
