@@ -72,9 +72,11 @@ public class ExplodeAndReformControl
 
 	public void Cleanup ()
 	{
+		GameObject.Destroy( explosionMesh );
 		explosionMesh = null;
 		if ( explosionGO != null )
 		{
+			GameObject.Destroy( explosionGO.renderer.material );
 			GameObject.Destroy( explosionGO );
 		}
 		
