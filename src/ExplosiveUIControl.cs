@@ -55,8 +55,10 @@ public class ExplosiveUIControl {
 	public Color particleColor;
 	
 	public void Cleanup() {
+		UnityEngine.Object.Destroy(explosionMesh);
 		explosionMesh = null;
 		if (explosionGO != null) {
+			UnityEngine.Object.Destroy(explosionGO.renderer.material);
 			UnityEngine.Object.Destroy(explosionGO);
 		}
 		explosionGO = null;
