@@ -63,15 +63,18 @@ public class ExplodeToFullScreen : MonoBehaviour {
 	
 	/// <summary>
 	/// Can be called when nothing has been built yet, because both objects are null-checked before
-	/// Destroy. The meshes are only dropped as references.
+	/// Destroy. The meshes and the tiles' own material copy are destroyed with them.
 	/// </summary>
 	public void Cleanup() {
+		Destroy(explosionMesh);
 		explosionMesh = null;
 		if (explosionGO != null) {
+			Destroy(explosionGO.renderer.material);
 			Destroy(explosionGO);
 		}
 		explosionGO = null;
 		
+		Destroy(backgroundMesh);
 		backgroundMesh = null;
 		if (backgroundGO != null) {
 			Destroy(backgroundGO);
