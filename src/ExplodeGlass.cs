@@ -67,9 +67,11 @@ public class ExplodeGlass : MonoBehaviour
 
 	public void Cleanup ()
 	{
+		GameObject.Destroy( explosionMesh );
 		explosionMesh = null;
 		if ( explosionGO != null )
 		{
+			GameObject.Destroy( myRenderer.material );
 			GameObject.Destroy( explosionGO );
 		}
 		
@@ -205,6 +207,8 @@ public class ExplodeGlass : MonoBehaviour
 
 		myRenderer.enabled = true;
 
+		// The previous explosion's own material copy goes before this one takes a new copy.
+		GameObject.Destroy( myRenderer.material );
 		myRenderer.material = renderMaterial;
 		// Both sprites must be set before Setup; their textures go to the main and mask slots.
 		myRenderer.material.mainTexture = theSprite.texture;
