@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 2, 3, 4 and the glass explosion of job 20: the ball game from the start.
+// The ball game from the start, and its glass explosion.
 public class BallGameTests
 {
 	[Fact]

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 17: the cross-promotion link popups.
+// The cross-promotion link popups.
 public class LinkPopupTests
 {
 	[Fact]

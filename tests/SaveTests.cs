@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 15: the game is saved and comes back at the next start.
+// The game is saved and comes back at the next start.
 public class SaveTests
 {
 	[Fact]

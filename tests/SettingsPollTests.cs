@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
-// Job 16: the ad settings poll, answered by the settings server stand-in.
+// The ad settings poll, answered by the settings server stand-in.
 public class SettingsPollTests
 {
 	// Runs the settings server stand-in on a free port of this machine with the given reply.

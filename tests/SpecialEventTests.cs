@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9, 10, 11, 13 and 14: bliss, the minigame, fireworks, winning and the karma reset.
+// Bliss, the minigame, fireworks, winning and the karma reset.
 public class SpecialEventTests
 {
 	static Play Rich( int xpPresses )

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1, 18 and 19: the start, Escape and the screen size.
+// The start, Escape and the screen size.
 public class StartTests
 {
 	[Fact]

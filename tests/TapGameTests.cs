@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 5 to 8 and 12: tapping Happy, auto income, upgrades, levels and tokens.
+// Tapping Happy, auto income, upgrades, levels and tokens.
 public class TapGameTests
 {
 	[Fact]
