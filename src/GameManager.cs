@@ -409,7 +409,7 @@ public class GameManager : MonoBehaviour
 		frameTimes = new float[ frameTimeCount ];
 		for (int i = 0; i < frameTimeCount; i++)
 		{
-			frameTimes[ i ] = 0.016666668f;//1/60.0f
+			frameTimes[ i ] = MeUtils.ONE_FRAME;
 		}
 		
 		SetupComponents();
@@ -740,7 +740,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public void AddExpFromUpgrade( float expAmt )
 	{
-		float prevLevelExp = curExp;
+		float prevExp = curExp;
 
 		curExp += expAmt;
 		if( expAmt < 0 )
@@ -754,7 +754,7 @@ public class GameManager : MonoBehaviour
 		// Guards against a zero or negative level span, to avoid dividing by zero.
 		if( nextExpNeededToLevel > expOfLastLevel )
 		{
-			percentOld = ( prevLevelExp- expOfLastLevel ) / ( nextExpNeededToLevel - expOfLastLevel );
+			percentOld = ( prevExp- expOfLastLevel ) / ( nextExpNeededToLevel - expOfLastLevel );
 		}
 		
 		ReCalcLevel( true );
@@ -1430,16 +1430,16 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 
-		float val = 0;
+		float meanTapGap = 0;
 		for( int i = 0; i < multNumTapsToBlend; i ++ )
 		{
-			val += multTapTimes[i];
+			meanTapGap += multTapTimes[i];
 		}
-		val /= (float)multNumTapsToBlend;
+		meanTapGap /= (float)multNumTapsToBlend;
 		// multBlendedFirst eases toward the mean gap between recent taps. A smaller value means
 		// faster tapping. Example: gaps of 0.3,0.3,0.3,0.3 average 0.3, which qualifies for 3X
 		// when multRateFor3X is 0.35.
-		multBlendedFirst = Mathf.Lerp( multBlendedFirst, val, multNewBlendRate );
+		multBlendedFirst = Mathf.Lerp( multBlendedFirst, meanTapGap, multNewBlendRate );
 		
 		if( winGameIsActive && !winGameFinishedIsActive )
 		{
@@ -1766,9 +1766,9 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public double DoDoubleScore()
 	{
-		double finalVal = scoreCurrent;
+		double scoreBeforeDoubling = scoreCurrent;
 		scoreCurrent += scoreCurrent;
-		return finalVal;
+		return scoreBeforeDoubling;
 	}
 
 	public void DoHappyInfusion( double value )
@@ -2168,8 +2168,8 @@ public class GameManager : MonoBehaviour
 
 				float curElapsedTimeForWinAnim = timeElapsed - curData.calcedStartTime;
 				// Each step's one-shot action fires once, after its delayToAction.
-				bool braveOneStepForMan = !curData.hasPerformedAction && curElapsedTimeForWinAnim > curData.delayToAction;
-				if( braveOneStepForMan )
+				bool isStartActionTime = !curData.hasPerformedAction && curElapsedTimeForWinAnim > curData.delayToAction;
+				if( isStartActionTime )
 				{
 					if( curData.myType == WinAnimData.WinAnimType.TEXT_PLUS_ICONS || curData.myType == WinAnimData.WinAnimType.UNLOCK_KARMA || curData.myType == WinAnimData.WinAnimType.GIFT_COINS )
 					{
@@ -2407,9 +2407,8 @@ public class GameManager : MonoBehaviour
 		// Sets the audio skin before anything can reach bliss code that dereferences it.
 		skinCurAudio = skinDefaultAudio;
 	
-		string scoreTOs = Gardavio.PlayerPrefsFast.GetString( MeUtils.PLAYER_PREF_SCORE_CURRENT, "0" );
 		// Throws on a malformed stored score, and uses the current culture's number format.
-		scoreCurrent = double.Parse( scoreTOs );
+		scoreCurrent = double.Parse( Gardavio.PlayerPrefsFast.GetString( MeUtils.PLAYER_PREF_SCORE_CURRENT, "0" ) );
 
 		adTimerBaseTime = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_ADS_BASE_TIME, adTimerBaseTime );
 		adPercentNative = Gardavio.PlayerPrefsFast.GetFloat( MeUtils.PLAYER_PREF_PERCENT_NATIVE, adPercentNative );
