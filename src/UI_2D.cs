@@ -779,16 +779,16 @@ public class UI_2D : MonoBehaviour
             }
 
             #region Multiplier Update
-            int curMultiFloat = (int)gm.multiplierTapCurrent;
+            int curMultiplier = (int)gm.multiplierTapCurrent;
             // The multiplier is truncated, so 2.9 shows "2X". It is hidden at 1 or below and
             // during any win sequence.
-            if (curMultiFloat <= 1 || isWinningTheGame || gm.winGameIsActive || gm.winGameFinishedIsActive)
+            if (curMultiplier <= 1 || isWinningTheGame || gm.winGameIsActive || gm.winGameFinishedIsActive)
             {
                 multiplyTextNew.text = string.Empty;
             }
             else
             {
-                multiplyTextNew.text = string.Empty + curMultiFloat + "X";
+                multiplyTextNew.text = string.Empty + curMultiplier + "X";
             }
             #endregion
 
@@ -933,8 +933,8 @@ public class UI_2D : MonoBehaviour
                 // The countdown fraction falls from 1 to 0, so the link slides from the start
                 // position to the end position. For example, with a 1 s animation and 0.5 s left,
                 // the eased value of 0.5 puts it halfway.
-                float pplPerc = (float)MeEasing.EaseInOut((double)(gardavioLinkParentCountdown / gardavioLinkAnimTime), MeEasingType.Cubic);
-                gardavioLinkParent.rectTransform.anchoredPosition = Vector2.Lerp(gardavioLinkEndPos, gardavioLinkStartPos, pplPerc);
+                float slidePercent = (float)MeEasing.EaseInOut((double)(gardavioLinkParentCountdown / gardavioLinkAnimTime), MeEasingType.Cubic);
+                gardavioLinkParent.rectTransform.anchoredPosition = Vector2.Lerp(gardavioLinkEndPos, gardavioLinkStartPos, slidePercent);
             }
         }
         #endregion
@@ -1418,10 +1418,10 @@ public class UI_2D : MonoBehaviour
         if (debugPanelIsEnabled)
         {
             // Removes all available tokens before adding the large score.
-            int curNumSpentTokens = GameManager.Inst().tokensAvailable;
+            int tokensToRemove = GameManager.Inst().tokensAvailable;
             double curNumTapScore = 1000000000000;
-            Debug.Log("DEBUG DEBUG - Removing [" + curNumSpentTokens + "] tokens. Adding Score[" + curNumTapScore + "]");
-            GameManager.Inst().DecrementTokens(curNumSpentTokens);
+            Debug.Log("DEBUG DEBUG - Removing [" + tokensToRemove + "] tokens. Adding Score[" + curNumTapScore + "]");
+            GameManager.Inst().DecrementTokens(tokensToRemove);
             GameManager.Inst().IncrementTapScore(curNumTapScore);
         }
         else
@@ -1631,9 +1631,9 @@ public class UI_2D : MonoBehaviour
                     // particle was left for that upgrade.
                     if (numNewParticles < upgradeUnlockParticles.Length)
                     {
-                        Vector3 pos1 = upgradePanels[index].transform.localPosition;
-                        Vector3 pos2 = new Vector3(upgradeUnlockParticlesOffset.x, upgradeUnlockParticlesOffset.y + pos1.y + 0.5f * unitsPerScrollItem, upgradeUnlockParticlesOffset.z);
-                        upgradeUnlockParticles[numNewParticles].transform.localPosition = pos2;
+                        Vector3 panelPos = upgradePanels[index].transform.localPosition;
+                        Vector3 particlePos = new Vector3(upgradeUnlockParticlesOffset.x, upgradeUnlockParticlesOffset.y + panelPos.y + 0.5f * unitsPerScrollItem, upgradeUnlockParticlesOffset.z);
+                        upgradeUnlockParticles[numNewParticles].transform.localPosition = particlePos;
                         upgradeUnlockParticles[numNewParticles].GetComponent<ParticleSystem>().Play();
                         numNewParticles++;
                     }
