@@ -261,7 +261,7 @@ public class Upgrade  : MonoBehaviour {
 	/// </summary>
 	public void InitializeCostsAndValues(){
 
-		List<double> tts = new List<double>();
+		List<double> newCosts = new List<double>();
 		double prevCost = 0;
 		double curCost = 0;
 		GameManager gg = GameManager.Inst();
@@ -291,10 +291,10 @@ public class Upgrade  : MonoBehaviour {
 				// the softened value and not the raw product.
 				curCost = MeUtils.SoftenBigDoubles(curCost);
 
-				tts.Add(curCost);
+				newCosts.Add(curCost);
 				prevCost = curCost;
 			}
-			upgradeCosts = tts.ToArray();
+			upgradeCosts = newCosts.ToArray();
 		}
 
 		else if (howValueIncreases == HowValueIncreasesPastArray.PECENT_OF_TAPMAIN)
@@ -316,9 +316,9 @@ public class Upgrade  : MonoBehaviour {
 					// of TAP's fifth cost.
 					curCost = gg.upgradeTap.upgradeCosts[costTapReferenceRank[i]-1] * costPercentOfTapCost[i];
 					curCost = MeUtils.SoftenBigDoubles(curCost);
-					tts.Add(curCost);
+					newCosts.Add(curCost);
 				}
-				upgradeCosts = tts.ToArray();
+				upgradeCosts = newCosts.ToArray();
 			}
 		}
 
@@ -389,10 +389,10 @@ public class Upgrade  : MonoBehaviour {
 
 		if (didAfford)
 		{
-			bool didResetUpgradesBeforeKarmaReset = DoUserUpgraded (thePanel.uiButton.transform.position);
+			bool didUpgrade = DoUserUpgraded (thePanel.uiButton.transform.position);
 
 			// for app token spend try not to double tap upgrades, minigame, etc.
-			if (!didResetUpgradesBeforeKarmaReset ||
+			if (!didUpgrade ||
 				myType == UpgradeType.SPECIAL_PURCHASE_TOKENS1 || 
 				myType == UpgradeType.SPECIAL_PURCHASE_TOKENS2 ||
 				myType == UpgradeType.SPECIAL_PURCHASE_TOKENS3 ||
@@ -409,7 +409,7 @@ public class Upgrade  : MonoBehaviour {
 
 			// Records the first purchase, which later enables the 50% token discount in
 			// ComputeNextCostInternal.
-			if (didResetUpgradesBeforeKarmaReset)
+			if (didUpgrade)
 			{
 				isPurchasedBeforeKarmaReset = true;
 			}
@@ -494,7 +494,7 @@ public class Upgrade  : MonoBehaviour {
 		gg.AddExpFromUpgrade(expPerUpgradeRank);
 		gg.player.DoBigPunchFromUpgrade();
 
-		if ((int)myType >= 1000 || myType == UpgradeType.AUTO_MULTIPLIER)
+		if (myType >= UpgradeType.WWW_AUTO_1 || myType == UpgradeType.AUTO_MULTIPLIER)
 		{
 			// The flying text shows what the purchase adds to the income per second.
 			double perSecBefore = gg.scoreCurSmilesPerSecond;
@@ -653,7 +653,7 @@ public class Upgrade  : MonoBehaviour {
 
 		// Values 1000 and up are the WWW_AUTO types. They need at least one entry in
 		// levelPreReqPerRank.
-		if ((int)myType >= 1000) // autos
+		if (myType >= UpgradeType.WWW_AUTO_1) // autos
 		{
 			string val = MeUtils.FormatLongNumberString(ComputeAutoValue());
 
@@ -921,17 +921,17 @@ public class Upgrade  : MonoBehaviour {
 	/// </summary>
 	public void ComputeLevelRequirements(bool isInitializing){
 
-		int num = levelPreReqPerRank.Length;
-		if (numTimesUpgraded < num)
+		int numLevelPreReqs = levelPreReqPerRank.Length;
+		if (numTimesUpgraded < numLevelPreReqs)
 		{
 			// normal
 			levelReqForNextUpgrade = levelPreReqPerRank[numTimesUpgraded];
 		}
 		else
 		{
-			int diff = 1 + numTimesUpgraded - num;
+			int diff = 1 + numTimesUpgraded - numLevelPreReqs;
 
-			levelReqForNextUpgrade = levelPreReqPerRank[num - 1] + (int)(diff * levelToAddPerAdditionalRank);
+			levelReqForNextUpgrade = levelPreReqPerRank[numLevelPreReqs - 1] + (int)(diff * levelToAddPerAdditionalRank);
 		}
 
 		CheckNextRankAvailable(isInitializing);
@@ -1002,8 +1002,8 @@ public class Upgrade  : MonoBehaviour {
 	public double ComputeSafePower(double value, int power){
 		double mod = 1.0;
 		for (int i = 0; i < power; i += 40){ // avoid out of range
-			float bonus = Mathf.Min(power - i, 40);
-			mod *= Mathf.Pow((float)value, bonus);
+			float chunkPower = Mathf.Min(power - i, 40);
+			mod *= Mathf.Pow((float)value, chunkPower);
 		}
 		return value * mod;
 	}
@@ -1132,9 +1132,7 @@ public class Upgrade  : MonoBehaviour {
 
 	public void LoadPrefsAndReConfigure(int numTotalTaps, double maxTapScore, double maxAutoScore, double maxMinigameScore)
 	{
-		int tryInt = 0;
-		tryInt = Gardavio.PlayerPrefsFast.GetInt(MeUtils.PLAYER_PREF_UPGRADES_ISNEW + preferenceSuffix, 1);
-		isNew = (tryInt == 1);
+		isNew = (Gardavio.PlayerPrefsFast.GetInt(MeUtils.PLAYER_PREF_UPGRADES_ISNEW + preferenceSuffix, 1) == 1);
 
 		isPurchasedBeforeKarmaReset = Gardavio.PlayerPrefsFast.GetBool(MeUtils.PLAYER_PREF_UPGRADES_ONCEBEFORE + preferenceSuffix, false);
 
@@ -1179,8 +1177,7 @@ public class Upgrade  : MonoBehaviour {
 	/// </summary>
 	public void SavePlayerPrefs(){
 
-		int num = isNew ? 1 : 0;
-		Gardavio.PlayerPrefsFast.SetInt(MeUtils.PLAYER_PREF_UPGRADES_ISNEW + preferenceSuffix, num);
+		Gardavio.PlayerPrefsFast.SetInt(MeUtils.PLAYER_PREF_UPGRADES_ISNEW + preferenceSuffix, isNew ? 1 : 0);
 
 		Gardavio.PlayerPrefsFast.SetInt(MeUtils.PLAYER_PREF_UPGRADES_NUMUPGRADED + preferenceSuffix, numTimesUpgraded);
 
