@@ -836,7 +836,7 @@ public class BallManager : MonoBehaviour
         else
         {
             // Pick some color
-            int curColor = (int)UnityEngine.Random.Range( 0, theLevel.numColors );
+            int curColor = UnityEngine.Random.Range( 0, theLevel.numColors );
             BallObject  nonRedBall = AddNewBall( protoToUse, 
                                     xLoc, yLoc, scale,
                                     colorList[curColor], theLevel.redBlinkColor, 
@@ -908,7 +908,7 @@ public class BallManager : MonoBehaviour
    public bool AddNewBall() 
     {
         BallLevelData   theLevel = levelData[currentLevelNumber-1];
-        int             curColor = (int)UnityEngine.Random.Range( 0, theLevel.numColors );
+        int             curColor = UnityEngine.Random.Range( 0, theLevel.numColors );
         int		        indexHighlight = GetRandHighlightIndex();
 
         // Check if a new ball even needs to be created, starting position safe

@@ -185,7 +185,7 @@ public class BallObject : MonoBehaviour {
 		} else if( timeAlive < timeMaxLife ) { // third part - shrink
 			// Runs from 1 down to 0 across the shrink window; e.g. shrink 0.5, life 3.0, alive
 			// 1.75 gives 0.5 before easing.
-			levelScalePercent = 1 - (float)(timeAlive - timeToStartShrinking)/(float)(timeMaxLife - timeToStartShrinking);
+			levelScalePercent = 1 - (timeAlive - timeToStartShrinking)/(timeMaxLife - timeToStartShrinking);
 			levelScalePercent = targetSize * MeEasing.EaseInOut(levelScalePercent, MeEasingType.Quadratic);
 			gameObject.transform.localScale = new Vector3(levelScalePercent, levelScalePercent, 1.0f);
 		}
