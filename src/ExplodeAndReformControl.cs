@@ -52,7 +52,7 @@ public class ExplodeAndReformControl
 	public int layer;
 	public Vector3 position;
 
-	public float playfulzInCamera = -9.5f;
+	public float zInCameraSpace = -9.5f;
 
 	public float texelsPerUnit = 10.0f;
 
@@ -137,23 +137,23 @@ public class ExplodeAndReformControl
 		float currentTargetUVYMin;
 		float currentTargetUVYMax;
 		
-		Vector3 currentTopRightStartPos;
+		Vector3 currentRightPos;
 		// Walks columns left to right; each column's right edge becomes the next column's left
 		// edge, so pieces tile with no gaps.
-		Vector3 currentBotRightStartPos = -Vector3.right * halfWidth;
+		Vector3 currentLeftPos = -Vector3.right * halfWidth;
 
-		Vector3 currentTopRightPos;
-		Vector3 currentBotRightPos;
+		Vector3 currentTopPos;
+		Vector3 currentBotPos;
 
-		Vector3 vecPlayfulzInCamera = new Vector3( 0.0f, 0.0f, playfulzInCamera );
+		Vector3 vecZInCameraSpace = new Vector3( 0.0f, 0.0f, zInCameraSpace );
 		
 		float halfEndWidth = targetWidth / 2.0f;
 		float halfEndHeight = targetHeight / 2.0f;
 
-		Vector3 currentTopRightTargetPos;
-		Vector3 currentBotRightTargetPos = -Vector3.right * halfEndWidth + targetCenter;
-		Vector3 currentTopRightTargetPos2;
-		Vector3 currentBotRightTargetPos2;
+		Vector3 currentRightTargetPos;
+		Vector3 currentLeftTargetPos = -Vector3.right * halfEndWidth + targetCenter;
+		Vector3 currentTopTargetPos;
+		Vector3 currentBotTargetPos;
 
 		xTargetPosPerUnit = new Vector3( targetWidth / numUnitsWide, 0.0f, 0.0f );
 		yTargetPosPerUnit = new Vector3( 0.0f, targetHeight / numUnitsHigh, 0.0f );
@@ -165,12 +165,12 @@ public class ExplodeAndReformControl
 
 		for ( int i = 0; i < numUnitsWide; ++i )
 		{
-			currentTopRightStartPos = currentBotRightStartPos + xPosPerUnit;
+			currentRightPos = currentLeftPos + xPosPerUnit;
 			// Rows start at the top and step down by yPosPerUnit, so j = 0 is the top row.
-			currentBotRightPos = Vector3.up * halfHeight;
+			currentBotPos = Vector3.up * halfHeight;
 
-			currentTopRightTargetPos = currentBotRightTargetPos + xTargetPosPerUnit;
-			currentBotRightTargetPos2 = Vector3.up * halfEndHeight;
+			currentRightTargetPos = currentLeftTargetPos + xTargetPosPerUnit;
+			currentBotTargetPos = Vector3.up * halfEndHeight;
 
 			currentUVXMax = currentUVXMin + xUVPerUnit;
 			currentUVYMax = btnUV.yMax;
@@ -179,8 +179,8 @@ public class ExplodeAndReformControl
 
 			for ( int j = 0; j < numUnitsHigh; ++j )
 			{
-				currentTopRightPos = currentBotRightPos - yPosPerUnit;
-				currentTopRightTargetPos2 = currentBotRightTargetPos2 - yTargetPosPerUnit;
+				currentTopPos = currentBotPos - yPosPerUnit;
+				currentTopTargetPos = currentBotTargetPos - yTargetPosPerUnit;
 
 				currentUVYMin = currentUVYMax - yUVPerUnit;
 				currentTargetUVYMin = currentTargetUVYMax - yTargetUVPerUnit;
@@ -195,17 +195,18 @@ public class ExplodeAndReformControl
 				explosionUnits[ index ].index = index;
 
 				// Flags are 0 at the outer border and 1 inside; inner edges are pushed out by half
-				// a piece so neighbours overlap and no seams appear while moving. Despite the
-				// names, j = 0 is the top row, and it gets the botEdge flag of 0.
+				// a piece so neighbours overlap and no seams appear while moving. Top and bottom
+				// follow the vertex names, where top left is vertex 0 on the row's lower edge, so
+				// j = 0, the highest row, gets the botEdge flag of 0.
 				float leftEdge = i == 0 ? 0.0f : 1.0f;
 				float rightEdge = i == ( numUnitsWide - 1 ) ? 0.0f : 1.0f;
 				float topEdge = j == ( numUnitsHigh - 1 ) ? 0.0f : 1.0f;
 				float botEdge = j == 0 ? 0.0f : 1.0f;
 				
-				verts[ indexVert ] = vecPlayfulzInCamera + currentBotRightStartPos + currentTopRightPos - 0.5f * xPosPerUnit * leftEdge - 0.5f * yPosPerUnit * topEdge;
-				verts[ indexVert + 1 ] = vecPlayfulzInCamera + currentTopRightStartPos + currentTopRightPos + 0.5f * xPosPerUnit * rightEdge - 0.5f * yPosPerUnit * topEdge;
-				verts[ indexVert + 2 ] = vecPlayfulzInCamera + currentBotRightStartPos + currentBotRightPos - 0.5f * xPosPerUnit * leftEdge + 0.5f * yPosPerUnit * botEdge;
-				verts[ indexVert + 3 ] = vecPlayfulzInCamera + currentTopRightStartPos + currentBotRightPos + 0.5f * xPosPerUnit * rightEdge + 0.5f * yPosPerUnit * botEdge;
+				verts[ indexVert ] = vecZInCameraSpace + currentLeftPos + currentTopPos - 0.5f * xPosPerUnit * leftEdge - 0.5f * yPosPerUnit * topEdge;
+				verts[ indexVert + 1 ] = vecZInCameraSpace + currentRightPos + currentTopPos + 0.5f * xPosPerUnit * rightEdge - 0.5f * yPosPerUnit * topEdge;
+				verts[ indexVert + 2 ] = vecZInCameraSpace + currentLeftPos + currentBotPos - 0.5f * xPosPerUnit * leftEdge + 0.5f * yPosPerUnit * botEdge;
+				verts[ indexVert + 3 ] = vecZInCameraSpace + currentRightPos + currentBotPos + 0.5f * xPosPerUnit * rightEdge + 0.5f * yPosPerUnit * botEdge;
 
 				explosionUnits[ index ].startTopLeftPos = verts[ indexVert ];
 				// Only the top left corner and the diagonal to bottom right are stored; Update
@@ -241,39 +242,39 @@ public class ExplodeAndReformControl
 				uvsTarget[ indexVert + 2 ] = new Vector2( Mathf.Max( targetBtnUV.xMin, currentTargetUVXMin - 0.5f * xTargetUVPerUnit ), Mathf.Min( targetBtnUV.yMax, currentTargetUVYMax + 0.5f * yTargetUVPerUnit ) );
 				uvsTarget[ indexVert + 3 ] = new Vector2( Mathf.Min( targetBtnUV.xMax, currentTargetUVXMax + 0.5f * xTargetUVPerUnit ), Mathf.Min( targetBtnUV.yMax, currentTargetUVYMax + 0.5f * yTargetUVPerUnit ) );
 
-				Vector3 checkTargetTopLeftPos = vecPlayfulzInCamera + currentBotRightTargetPos + currentTopRightTargetPos2 - 0.5f * xTargetPosPerUnit * leftEdge - 0.5f * yTargetPosPerUnit * topEdge;
-				Vector3 checkTargetBotRightPos = vecPlayfulzInCamera + currentTopRightTargetPos + currentBotRightTargetPos2 + 0.5f * xTargetPosPerUnit * rightEdge + 0.5f * yTargetPosPerUnit * botEdge;
+				Vector3 topLeftTargetPos = vecZInCameraSpace + currentLeftTargetPos + currentTopTargetPos - 0.5f * xTargetPosPerUnit * leftEdge - 0.5f * yTargetPosPerUnit * topEdge;
+				Vector3 botRightTargetPos = vecZInCameraSpace + currentRightTargetPos + currentBotTargetPos + 0.5f * xTargetPosPerUnit * rightEdge + 0.5f * yTargetPosPerUnit * botEdge;
 
 
-				explosionUnits[ index ].targetTopLeftPos = checkTargetTopLeftPos;
-				explosionUnits[ index ].targetBotRightDeltaPos = checkTargetBotRightPos - checkTargetTopLeftPos;
+				explosionUnits[ index ].targetTopLeftPos = topLeftTargetPos;
+				explosionUnits[ index ].targetBotRightDeltaPos = botRightTargetPos - topLeftTargetPos;
 
 				// Each piece reaches its target between 30% and 90% of the eased travel, then sits
 				// still; this staggers arrivals.
 				explosionUnits[ index ].targetPercentTravelTime = UnityEngine.Random.Range( 0.3f, 0.9f );
 
-				Vector3 deltaPos = checkTargetTopLeftPos - explosionUnits[ index ].startTopLeftPos;
+				Vector3 deltaPos = topLeftTargetPos - explosionUnits[ index ].startTopLeftPos;
 
 				if ( explosionUnits[ index ].playAnimationMode == 0 )
 				{
 					// Detour point scattered around the target by up to the full horizontal travel
 					// and half the vertical travel; if start and target coincide the detour
 					// collapses onto the target.
-					explosionUnits[ index ].randTargetTopLeftPos = new Vector3( checkTargetTopLeftPos.x + UnityEngine.Random.Range( -deltaPos.x, deltaPos.x ), checkTargetTopLeftPos.y + UnityEngine.Random.Range( -deltaPos.y / 2.0f, deltaPos.y / 2.0f ), playfulzInCamera );
+					explosionUnits[ index ].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range( -deltaPos.x, deltaPos.x ), topLeftTargetPos.y + UnityEngine.Random.Range( -deltaPos.y / 2.0f, deltaPos.y / 2.0f ), zInCameraSpace );
 				}
 				else if ( explosionUnits[ index ].playAnimationMode == 1 )
 				{
 					// Mode 1 swings far sideways by up to twice the source width and is always
 					// offset in y against the travel direction.
-					explosionUnits[ index ].randTargetTopLeftPos = new Vector3( checkTargetTopLeftPos.x + UnityEngine.Random.Range( -width * 2.0f, width * 2.0f ), checkTargetTopLeftPos.y + UnityEngine.Random.Range( -deltaPos.y / 2.0f, -deltaPos.y / 4.0f ), playfulzInCamera );
+					explosionUnits[ index ].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range( -width * 2.0f, width * 2.0f ), topLeftTargetPos.y + UnityEngine.Random.Range( -deltaPos.y / 2.0f, -deltaPos.y / 4.0f ), zInCameraSpace );
 				}
 				else
 				{
-					explosionUnits[ index ].randTargetTopLeftPos = new Vector3( checkTargetTopLeftPos.x + UnityEngine.Random.Range( -deltaPos.x, deltaPos.x ), checkTargetTopLeftPos.y + UnityEngine.Random.Range( -deltaPos.y, deltaPos.y ), playfulzInCamera );
+					explosionUnits[ index ].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range( -deltaPos.x, deltaPos.x ), topLeftTargetPos.y + UnityEngine.Random.Range( -deltaPos.y, deltaPos.y ), zInCameraSpace );
 				}
 
-				currentBotRightPos = currentTopRightPos;
-				currentBotRightTargetPos2 = currentTopRightTargetPos2;
+				currentBotPos = currentTopPos;
+				currentBotTargetPos = currentTopTargetPos;
 	
 				currentUVYMax = currentUVYMin;
 				currentTargetUVYMax = currentTargetUVYMin;
@@ -281,8 +282,8 @@ public class ExplodeAndReformControl
 			
 			currentUVXMin = currentUVXMax;
 			currentTargetUVXMin = currentTargetUVXMax;
-			currentBotRightStartPos = currentTopRightStartPos;
-			currentBotRightTargetPos = currentTopRightTargetPos;
+			currentLeftPos = currentRightPos;
+			currentLeftTargetPos = currentRightTargetPos;
 		}
 		
 		explosionMesh = new Mesh();
@@ -315,8 +316,8 @@ public class ExplodeAndReformControl
 
 		timeSinceStart += deltaTime;
 		
-		Vector3 testPos;
-		Vector3 testLerpPos;
+		Vector3 topLeftPos;
+		Vector3 detourPos;
 
 		float percentComplete = timeSinceStart / lifeTime;
 
@@ -353,56 +354,56 @@ public class ExplodeAndReformControl
 			explosionGO.renderer.material.SetFloat( "_FinalAlpha", percentFading );
 		}
 
-		Vector3 tempDelta;
+		Vector3 botRightDeltaPos;
 		
-		int setIdx = 0;
-		float tempPassInTravelPercent = 0.0f;
+		int vertIndex = 0;
+		float particlePercentTime = 0.0f;
 
 		for ( int j = 0; j < numUnitsTotal; ++j )
 		{
-			setIdx = explosionUnits[ j ].topLeftIndex;
+			vertIndex = explosionUnits[ j ].topLeftIndex;
 
 			// Rescales global travel so a piece with targetPercentTravelTime 0.5 completes at
 			// eased travel 0.5; clamped so it then holds at the target.
-			tempPassInTravelPercent = Mathf.Clamp( travelPercent / explosionUnits[ j ].targetPercentTravelTime, 0.0f, 1.0f );
+			particlePercentTime = Mathf.Clamp( travelPercent / explosionUnits[ j ].targetPercentTravelTime, 0.0f, 1.0f );
 
 			// Size blends on the global travel, not the per-piece one, so every piece grows or
 			// shrinks in step.
-			tempDelta = Vector3.Lerp( explosionUnits[ j ].startBotRightDeltaPos, explosionUnits[ j ].targetBotRightDeltaPos, travelPercent );
+			botRightDeltaPos = Vector3.Lerp( explosionUnits[ j ].startBotRightDeltaPos, explosionUnits[ j ].targetBotRightDeltaPos, travelPercent );
 
 			if ( explosionUnits[ j ].playAnimationMode == 0 )
 			{
-				tempPassInTravelPercent = MeEasing.EaseInOut( tempPassInTravelPercent, MeEasingType.Quadratic );
+				particlePercentTime = MeEasing.EaseInOut( particlePercentTime, MeEasingType.Quadratic );
 
-				testLerpPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].randTargetTopLeftPos, tempPassInTravelPercent );
-				testPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, tempPassInTravelPercent );
+				detourPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].randTargetTopLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, particlePercentTime );
 				// Blends the detour path toward the straight path by the same factor, giving a
 				// curve that starts toward the detour and ends exactly on the target.
-				testPos = Vector3.Lerp( testLerpPos, testPos, tempPassInTravelPercent );
+				topLeftPos = Vector3.Lerp( detourPos, topLeftPos, particlePercentTime );
 			}
 			else if ( explosionUnits[ j ].playAnimationMode == 1 )
 			{
-				tempPassInTravelPercent = MeEasing.EaseInOut( tempPassInTravelPercent, MeEasingType.Quintic );
+				particlePercentTime = MeEasing.EaseInOut( particlePercentTime, MeEasingType.Quintic );
 
-				testLerpPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].randTargetTopLeftPos, tempPassInTravelPercent );
-				testPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, tempPassInTravelPercent );
-				testPos = Vector3.Lerp( testLerpPos, testPos, tempPassInTravelPercent );
+				detourPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].randTargetTopLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( detourPos, topLeftPos, particlePercentTime );
 			}
 			else
 			{
-				tempPassInTravelPercent = MeEasing.EaseInOut( tempPassInTravelPercent, MeEasingType.Quartic );
+				particlePercentTime = MeEasing.EaseInOut( particlePercentTime, MeEasingType.Quartic );
 
-				testLerpPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].randTargetTopLeftPos, tempPassInTravelPercent );
-				testPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, tempPassInTravelPercent );
-				testPos = Vector3.Lerp( testLerpPos, testPos, tempPassInTravelPercent );
+				detourPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].randTargetTopLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( detourPos, topLeftPos, particlePercentTime );
 			}
 
 			// The corners are rebuilt from one point plus the delta, so any rotation or skew from
 			// shapes is lost; pieces stay axis aligned.
-			verts[ setIdx ] = testPos;
-			verts[ setIdx + 1 ] = testPos + new Vector3( tempDelta.x, 0.0f, 0.0f );
-			verts[ setIdx + 2 ] = testPos + new Vector3( 0.0f, tempDelta.y, 0.0f );
-			verts[ setIdx + 3 ] = testPos + tempDelta;
+			verts[ vertIndex ] = topLeftPos;
+			verts[ vertIndex + 1 ] = topLeftPos + new Vector3( botRightDeltaPos.x, 0.0f, 0.0f );
+			verts[ vertIndex + 2 ] = topLeftPos + new Vector3( 0.0f, botRightDeltaPos.y, 0.0f );
+			verts[ vertIndex + 3 ] = topLeftPos + botRightDeltaPos;
 		}
 
 		explosionMesh.vertices = verts;

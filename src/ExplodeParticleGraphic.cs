@@ -51,7 +51,7 @@ public class ExplodeParticleGraphic {
 	public Color particleColor;
 	public bool isActive = false;
 	public bool shrinkAtEnd = true;
-	public float aldenorInCamera = -9.5f;
+	public float zInCameraSpace = -9.5f;
 	public float texelsPerUnit = 10.0f;
 	public float shineContribution = 1.0f;
 
@@ -93,8 +93,8 @@ public class ExplodeParticleGraphic {
 		uvsTarget = new Vector2[4 * numUnitsTotal];
 		tris = new int[6 * numUnitsTotal];
 
-		float myWidth = width / 2.0f;
-		float myHeight = height / 2.0f;
+		float halfWidth = width / 2.0f;
+		float halfHeight = height / 2.0f;
 
 		xUVPerUnit = btnUV.width / numUnitsWide;
 		yUVPerUnit = btnUV.height / numUnitsHigh;
@@ -112,15 +112,15 @@ public class ExplodeParticleGraphic {
 		float maxX = 0.0f;
 		float minY = 0.0f;
 		float maxY = 0.0f;
-		Vector3 minLoc = - Vector3.right * myWidth; // left edge
+		Vector3 minLoc = - Vector3.right * halfWidth; // left edge
 		Vector3 maxLoc = Vector3.zero; // right edge of the column
 		Vector3 botLoc = Vector3.zero;
 		Vector3 topLoc = Vector3.zero;
-		Vector3 vertLoc = new Vector3(0,0, aldenorInCamera); // depth in front of the camera
+		Vector3 vertLoc = new Vector3(0,0, zInCameraSpace); // depth in front of the camera
 		// destination UVs and positions
-		float targetMyWidth = targetWidth / 2.0f;
-		float targetMyHeight = targetHeight / 2.0f;
-		Vector3 minLocTarget = - Vector3.right * targetMyWidth  + targetCenter; // left edge around the target center
+		float halfTargetWidth = targetWidth / 2.0f;
+		float halfTargetHeight = targetHeight / 2.0f;
+		Vector3 minLocTarget = - Vector3.right * halfTargetWidth  + targetCenter; // left edge around the target center
 		Vector3 maxLocTarget = Vector3.zero; // right edge of the column
 		Vector3 botLocTarget = Vector3.zero;
 		Vector3 topLocTarget = Vector3.zero;
@@ -139,9 +139,9 @@ public class ExplodeParticleGraphic {
 		// stepping from yMax down in parallel.
 		for( int xIndex = 0; xIndex < numUnitsWide; xIndex++ ) {
 			maxLoc = minLoc + xPosPerUnit;
-			botLoc =  Vector3.up * myHeight;
+			botLoc =  Vector3.up * halfHeight;
 			maxLocTarget = minLocTarget + xTargetPosPerUnit;
-			botLocTarget = Vector3.up * targetMyHeight;
+			botLocTarget = Vector3.up * halfTargetHeight;
 			
 			maxX = minX + xUVPerUnit;
 			minY = btnUV.yMax ;
@@ -160,15 +160,15 @@ public class ExplodeParticleGraphic {
 
 				// Inner edges grow by half a unit on each side so neighbouring quads overlap;
 				// outer edges stay flush with the image border.
-				float shrinkLimitX = xIndex == 0 ? 0.0f : 1.0f;
-				float shrinkLimitXPlus = xIndex == ( numUnitsWide - 1 ) ? 0.0f : 1.0f;
-				float shrinkLimitY = yIndex == ( numUnitsHigh - 1 ) ? 0.0f : 1.0f;
-				float shrinkLimitYPlus = yIndex == 0 ? 0.0f : 1.0f;
+				float leftEdge = xIndex == 0 ? 0.0f : 1.0f;
+				float rightEdge = xIndex == ( numUnitsWide - 1 ) ? 0.0f : 1.0f;
+				float topEdge = yIndex == ( numUnitsHigh - 1 ) ? 0.0f : 1.0f;
+				float botEdge = yIndex == 0 ? 0.0f : 1.0f;
 				// position and uv starting locations
-				verts[vertIndex] = vertLoc + minLoc + topLoc - 0.5f * xPosPerUnit * shrinkLimitX - 0.5f * yPosPerUnit * shrinkLimitY;// position should be the same between the two UV sets
-				verts[vertIndex+1] = vertLoc + maxLoc + topLoc + 0.5f * xPosPerUnit * shrinkLimitXPlus -0.5f * yPosPerUnit * shrinkLimitY;
-				verts[vertIndex+2] = vertLoc + minLoc + botLoc - 0.5f * xPosPerUnit * shrinkLimitX + 0.5f * yPosPerUnit * shrinkLimitYPlus;
-				verts[vertIndex+3] = vertLoc + maxLoc + botLoc + 0.5f * xPosPerUnit * shrinkLimitXPlus + 0.5f * yPosPerUnit * shrinkLimitYPlus;
+				verts[vertIndex] = vertLoc + minLoc + topLoc - 0.5f * xPosPerUnit * leftEdge - 0.5f * yPosPerUnit * topEdge;// position should be the same between the two UV sets
+				verts[vertIndex+1] = vertLoc + maxLoc + topLoc + 0.5f * xPosPerUnit * rightEdge -0.5f * yPosPerUnit * topEdge;
+				verts[vertIndex+2] = vertLoc + minLoc + botLoc - 0.5f * xPosPerUnit * leftEdge + 0.5f * yPosPerUnit * botEdge;
+				verts[vertIndex+3] = vertLoc + maxLoc + botLoc + 0.5f * xPosPerUnit * rightEdge + 0.5f * yPosPerUnit * botEdge;
 				explosionUnits[unitIndex].startTopLeftPos = verts[vertIndex];
 				explosionUnits[unitIndex].startBotRightDeltaPos = verts[vertIndex+3] - verts[vertIndex];
 				// uv starting locations
@@ -198,8 +198,8 @@ public class ExplodeParticleGraphic {
 				uvsTarget[vertIndex+2] = new Vector2( Mathf.Max( targetBtnUV.xMin, minTargetX - 0.5f * xTargetUVPerUnit ), Mathf.Min(targetBtnUV.yMax, minTargetY + 0.5f * yTargetUVPerUnit) );
 				uvsTarget[vertIndex+3] = new Vector2( Mathf.Min( targetBtnUV.xMax, maxTargetX + 0.5f * xTargetUVPerUnit), Mathf.Min( targetBtnUV.yMax, minTargetY + 0.5f * yTargetUVPerUnit) );
 
-				topLeftTargetPos = vertLoc + minLocTarget + topLocTarget - 0.5f * xTargetPosPerUnit * shrinkLimitX - 0.5f * yTargetPosPerUnit * shrinkLimitY;
-				botRightTargetPos = vertLoc + maxLocTarget + botLocTarget + 0.5f * xTargetPosPerUnit * shrinkLimitXPlus + 0.5f * yTargetPosPerUnit * shrinkLimitYPlus;
+				topLeftTargetPos = vertLoc + minLocTarget + topLocTarget - 0.5f * xTargetPosPerUnit * leftEdge - 0.5f * yTargetPosPerUnit * topEdge;
+				botRightTargetPos = vertLoc + maxLocTarget + botLocTarget + 0.5f * xTargetPosPerUnit * rightEdge + 0.5f * yTargetPosPerUnit * botEdge;
 				explosionUnits[unitIndex].targetTopLeftPos = topLeftTargetPos;
 				explosionUnits[unitIndex].targetBotRightDeltaPos = botRightTargetPos - topLeftTargetPos;
 				// A unit reaches its target once the eased time passes this fraction, so units
@@ -207,12 +207,12 @@ public class ExplodeParticleGraphic {
 				explosionUnits[unitIndex].targetPercentTravelTime = UnityEngine.Random.Range(0.3f, 0.9f );
 				Vector3 targetDelta = topLeftTargetPos - explosionUnits[unitIndex].startTopLeftPos;
 				if( explosionUnits[unitIndex].playAnimationMode == 0 ) { // radial explode waver
-					explosionUnits[unitIndex].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range(-targetDelta.x, targetDelta.x), topLeftTargetPos.y + UnityEngine.Random.Range(-targetDelta.y/2.0f, targetDelta.y/2.0f), aldenorInCamera );
+					explosionUnits[unitIndex].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range(-targetDelta.x, targetDelta.x), topLeftTargetPos.y + UnityEngine.Random.Range(-targetDelta.y/2.0f, targetDelta.y/2.0f), zInCameraSpace );
 				} else if( explosionUnits[unitIndex].playAnimationMode == 1 ) { // edge blast
 					// Horizontal spread here is up to twice the source width on either side.
-					explosionUnits[unitIndex].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range(-width * 2.0f, width * 2.0f), topLeftTargetPos.y + UnityEngine.Random.Range(-targetDelta.y/2.0f, -targetDelta.y/4.0f), aldenorInCamera ); // random path
+					explosionUnits[unitIndex].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range(-width * 2.0f, width * 2.0f), topLeftTargetPos.y + UnityEngine.Random.Range(-targetDelta.y/2.0f, -targetDelta.y/4.0f), zInCameraSpace ); // random path
 				} else { // static explode
-					explosionUnits[unitIndex].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range(-targetDelta.x, targetDelta.x), topLeftTargetPos.y + UnityEngine.Random.Range(-targetDelta.y, targetDelta.y), aldenorInCamera );
+					explosionUnits[unitIndex].randTargetTopLeftPos = new Vector3( topLeftTargetPos.x + UnityEngine.Random.Range(-targetDelta.x, targetDelta.x), topLeftTargetPos.y + UnityEngine.Random.Range(-targetDelta.y, targetDelta.y), zInCameraSpace );
 				}
 				
 				// Each unit's top edge becomes the next unit's bottom edge, keeping the column
@@ -243,18 +243,18 @@ public class ExplodeParticleGraphic {
 		explosionGO = new GameObject("A_ExplodeParticleGraphic");
 		explosionGO.layer = layer;
 		explosionGO.transform.position = position;
-		MeshFilter gestaltQuadMeshFilter = explosionGO.AddComponent<MeshFilter>();
-		gestaltQuadMeshFilter.mesh = explosionMesh;
+		MeshFilter meshFilter = explosionGO.AddComponent<MeshFilter>();
+		meshFilter.mesh = explosionMesh;
 		
-		MeshRenderer gestaltQuadMeshRenderer = explosionGO.AddComponent<MeshRenderer>();
-		gestaltQuadMeshRenderer.material = renderMaterial;
+		MeshRenderer myRenderer = explosionGO.AddComponent<MeshRenderer>();
+		myRenderer.material = renderMaterial;
 		// Setting through .material uses the renderer's own material copy, so the shared
 		// renderMaterial is left unchanged.
-		gestaltQuadMeshRenderer.material.mainTexture = btnMaterial.mainTexture;
-		gestaltQuadMeshRenderer.material.SetColor("_Color", particleColor);
-		gestaltQuadMeshRenderer.material.SetFloat( "_FinalAlpha", 1.0f );
-		gestaltQuadMeshRenderer.material.SetFloat( "_ColorWeight", 0.0f );
-		gestaltQuadMeshRenderer.material.SetFloat( "_ShineWeight", shineContribution );
+		myRenderer.material.mainTexture = btnMaterial.mainTexture;
+		myRenderer.material.SetColor("_Color", particleColor);
+		myRenderer.material.SetFloat( "_FinalAlpha", 1.0f );
+		myRenderer.material.SetFloat( "_ColorWeight", 0.0f );
+		myRenderer.material.SetFloat( "_ShineWeight", shineContribution );
 	}
 	
 	/// <summary>
@@ -292,7 +292,7 @@ public class ExplodeParticleGraphic {
 		
 		Vector3 topLeftPos;
 		Vector3 botRightDeltaPos;
-		Vector3 topLeftTargetPos;
+		Vector3 detourPos;
 		int vertIndex = 0;
 		float particlePercentTime = 0.0f;
 		for( int index = 0; index < numUnitsTotal; index++ ) {
@@ -301,21 +301,21 @@ public class ExplodeParticleGraphic {
 			botRightDeltaPos = Vector3.Lerp( explosionUnits[index].startBotRightDeltaPos, explosionUnits[index].targetBotRightDeltaPos, animParamEased );
 			if( explosionUnits[index].playAnimationMode == 0 ) { // radial explode waver
 				particlePercentTime = MeEasing.EaseInOut( particlePercentTime, MeEasingType.Quadratic );
-				topLeftTargetPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].randTargetTopLeftPos, particlePercentTime );
+				detourPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].randTargetTopLeftPos, particlePercentTime );
 				topLeftPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].targetTopLeftPos, particlePercentTime );
 				// Blends from the scattered path toward the true target as the unit progresses, so
 				// each unit ends exactly on its target.
-				topLeftPos = Vector3.Lerp( topLeftTargetPos, topLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( detourPos, topLeftPos, particlePercentTime );
 			} else if( explosionUnits[index].playAnimationMode == 1 ) { // static edge blast
 				particlePercentTime = MeEasing.EaseInOut( particlePercentTime, MeEasingType.Quintic );
-				topLeftTargetPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].randTargetTopLeftPos, particlePercentTime );
+				detourPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].randTargetTopLeftPos, particlePercentTime );
 				topLeftPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].targetTopLeftPos, particlePercentTime );
-				topLeftPos = Vector3.Lerp( topLeftTargetPos, topLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( detourPos, topLeftPos, particlePercentTime );
 			} else { // static blast UP
 				particlePercentTime = MeEasing.EaseInOut( particlePercentTime, MeEasingType.Quartic );
-				topLeftTargetPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].randTargetTopLeftPos, particlePercentTime );
+				detourPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].randTargetTopLeftPos, particlePercentTime );
 				topLeftPos = Vector3.Lerp( explosionUnits[index].startTopLeftPos, explosionUnits[index].targetTopLeftPos, particlePercentTime );
-				topLeftPos = Vector3.Lerp( topLeftTargetPos, topLeftPos, particlePercentTime );
+				topLeftPos = Vector3.Lerp( detourPos, topLeftPos, particlePercentTime );
 			}
 			verts[vertIndex+0] = topLeftPos;
 			// Quads stay axis aligned; only the top left corner and size change.
