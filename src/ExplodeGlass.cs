@@ -125,7 +125,7 @@ public class ExplodeGlass : MonoBehaviour
 		Vector3 vecOriginInParentSpace = vecPlayfulzInCamera + origin;
 		// UV origin is the top left of btnUV, so the v coordinate is subtracted as shape y grows
 		// downward.
-		Vector2 vecOrigin = new Vector2( btnUV.xMin, btnUV.yMax );
+		Vector2 uvOrigin = new Vector2( btnUV.xMin, btnUV.yMax );
 
 		for ( int i = 0; i < numUnitsWide; ++i )
 		{
@@ -159,10 +159,10 @@ public class ExplodeGlass : MonoBehaviour
 				explosionUnits[ index ].startBotLeftPos = verts[ indexVert + 2 ];
 				explosionUnits[ index ].startBotRightPos = verts[ indexVert + 3 ];
 
-				uvs[ indexVert ] = new Vector2( vecOrigin.x + btnUV.width * shapeValuesTL.x, vecOrigin.y - btnUV.height * shapeValuesTL.y );
-				uvs[ indexVert + 1 ] = new Vector2( vecOrigin.x + btnUV.width * shapeValuesTR.x, vecOrigin.y - btnUV.height * shapeValuesTR.y );
-				uvs[ indexVert + 2 ] = new Vector2( vecOrigin.x + btnUV.width * shapeValuesBL.x, vecOrigin.y - btnUV.height * shapeValuesBL.y );
-				uvs[ indexVert + 3 ] = new Vector2( vecOrigin.x + btnUV.width * shapeValuesBR.x, vecOrigin.y - btnUV.height * shapeValuesBR.y );
+				uvs[ indexVert ] = new Vector2( uvOrigin.x + btnUV.width * shapeValuesTL.x, uvOrigin.y - btnUV.height * shapeValuesTL.y );
+				uvs[ indexVert + 1 ] = new Vector2( uvOrigin.x + btnUV.width * shapeValuesTR.x, uvOrigin.y - btnUV.height * shapeValuesTR.y );
+				uvs[ indexVert + 2 ] = new Vector2( uvOrigin.x + btnUV.width * shapeValuesBL.x, uvOrigin.y - btnUV.height * shapeValuesBL.y );
+				uvs[ indexVert + 3 ] = new Vector2( uvOrigin.x + btnUV.width * shapeValuesBR.x, uvOrigin.y - btnUV.height * shapeValuesBR.y );
 
 				// The second UV set is the same for every piece: each quad maps onto the lower
 				// left quarter of whatever texture reads uv2.
@@ -183,12 +183,12 @@ public class ExplodeGlass : MonoBehaviour
 				// One random offset for all four corners, so a piece moves without distorting;
 				// with width 10 it lands up to 20 units left or right and up to 6.6 times height
 				// up or down.
-				Vector3 velocity = new Vector3( UnityEngine.Random.Range( -width * 2.0f, width * 2.0f ), UnityEngine.Random.Range( -height * 0.66f, height * 0.66f ), 0.0f );
+				Vector3 offset = new Vector3( UnityEngine.Random.Range( -width * 2.0f, width * 2.0f ), UnityEngine.Random.Range( -height * 0.66f, height * 0.66f ), 0.0f );
 
-				explosionUnits[ index ].targetTopLeftPos = explosionUnits[ index ].startTopLeftPos + velocity;
-				explosionUnits[ index ].targetTopRightPos = explosionUnits[ index ].startTopRightPos + velocity;
-				explosionUnits[ index ].targetBotLeftPos = explosionUnits[ index ].startBotLeftPos + velocity;
-                explosionUnits[ index ].targetBotRightPos = explosionUnits[ index ].startBotRightPos + velocity;
+				explosionUnits[ index ].targetTopLeftPos = explosionUnits[ index ].startTopLeftPos + offset;
+				explosionUnits[ index ].targetTopRightPos = explosionUnits[ index ].startTopRightPos + offset;
+				explosionUnits[ index ].targetBotLeftPos = explosionUnits[ index ].startBotLeftPos + offset;
+                explosionUnits[ index ].targetBotRightPos = explosionUnits[ index ].startBotRightPos + offset;
 				explosionUnits[ index ].targetPercentTravelTime = 1.0f;
 
 				++index;
@@ -246,19 +246,16 @@ public class ExplodeGlass : MonoBehaviour
 			explosionGO.renderer.material.SetFloat( "_FinalAlpha", percentFading );
 		}
 		
-		int setIdx = 0;
-		float tempPassInTravelPercent = 0.0f;
+		int vertIndex = 0;
 
 		for ( int j = 0; j < numUnitsTotal; ++j )
 		{
-			setIdx = explosionUnits[ j ].topLeftIndex;
-			
-			tempPassInTravelPercent = travelPercent;
+			vertIndex = explosionUnits[ j ].topLeftIndex;
 
-			verts[ setIdx ] = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, tempPassInTravelPercent );
-			verts[ setIdx + 1 ] = Vector3.Lerp( explosionUnits[ j ].startTopRightPos, explosionUnits[ j ].targetTopRightPos, tempPassInTravelPercent );
-			verts[ setIdx + 2 ] = Vector3.Lerp( explosionUnits[ j ].startBotLeftPos, explosionUnits[ j ].targetBotLeftPos, tempPassInTravelPercent );
-			verts[ setIdx + 3 ] = Vector3.Lerp( explosionUnits[ j ].startBotRightPos, explosionUnits[ j ].targetBotRightPos, tempPassInTravelPercent );
+			verts[ vertIndex ] = Vector3.Lerp( explosionUnits[ j ].startTopLeftPos, explosionUnits[ j ].targetTopLeftPos, travelPercent );
+			verts[ vertIndex + 1 ] = Vector3.Lerp( explosionUnits[ j ].startTopRightPos, explosionUnits[ j ].targetTopRightPos, travelPercent );
+			verts[ vertIndex + 2 ] = Vector3.Lerp( explosionUnits[ j ].startBotLeftPos, explosionUnits[ j ].targetBotLeftPos, travelPercent );
+			verts[ vertIndex + 3 ] = Vector3.Lerp( explosionUnits[ j ].startBotRightPos, explosionUnits[ j ].targetBotRightPos, travelPercent );
 		}
 
 		explosionMesh.vertices = verts;

@@ -84,7 +84,7 @@ public class ExplodeToFullScreen : MonoBehaviour {
 	
 	// it is assumed that the camera orthographic size does not change
 	public void ComputeCenterValues() {
-		startFromLocation = new Vector3(0.0f, 0.0f, 0.0f);
+		startFromLocation = Vector3.zero;
 		// The start box is centred and each half-extent is one eighteenth of the screen. For
 		// example, a 1080 wide screen gives startHalfWidth 60, so starts fall in x -60..60. If
 		// this never runs, the fields stay 0 and every tile starts on the origin.
@@ -113,13 +113,13 @@ public class ExplodeToFullScreen : MonoBehaviour {
 			backgroundTris = new int[ 6 ];
 			// The background quad is 6% larger than the screen, centred, and placed at
 			// backgroundZ.
-			float uSize = Screen.width * (1.0f+0.06f);
-			float vSize = Screen.height * (1.0f+0.06f);
+			float bgWidth = Screen.width * (1.0f+0.06f);
+			float bgHeight = Screen.height * (1.0f+0.06f);
 			
-			backgroundVerts[0] = new Vector3( (-uSize / 2), (+vSize / 2), this.backgroundZ );
-			backgroundVerts[1] = new Vector3( (+uSize / 2), (+vSize / 2), this.backgroundZ );
-			backgroundVerts[2] = new Vector3( (-uSize / 2), (-vSize / 2), this.backgroundZ );
-			backgroundVerts[3] = new Vector3( (+uSize / 2), (-vSize / 2), this.backgroundZ );
+			backgroundVerts[0] = new Vector3( (-bgWidth / 2), (+bgHeight / 2), this.backgroundZ );
+			backgroundVerts[1] = new Vector3( (+bgWidth / 2), (+bgHeight / 2), this.backgroundZ );
+			backgroundVerts[2] = new Vector3( (-bgWidth / 2), (-bgHeight / 2), this.backgroundZ );
+			backgroundVerts[3] = new Vector3( (+bgWidth / 2), (-bgHeight / 2), this.backgroundZ );
 			
 			backgroundUvs[0] = new Vector2( 0.0f, 1.0f );
 			backgroundUvs[1] = new Vector2( 1.0f, 1.0f );
@@ -210,8 +210,8 @@ public class ExplodeToFullScreen : MonoBehaviour {
 				tris[trisIndex+4] = vertsIndex+1;
 				tris[trisIndex+5] = vertsIndex+3;
 				
-				Vector3 calculationVector = bottomLeftTarget - topLeftStart;
-				explosionUnits[index].velocity = new Vector3(calculationVector.x / timeToFinish, calculationVector.y / timeToFinish, 0.0f);
+				Vector3 startToTarget = bottomLeftTarget - topLeftStart;
+				explosionUnits[index].velocity = new Vector3(startToTarget.x / timeToFinish, startToTarget.y / timeToFinish, 0.0f);
 				
 				index++;
 			}

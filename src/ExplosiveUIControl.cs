@@ -125,7 +125,7 @@ public class ExplosiveUIControl {
 		// Stored bytes 0..255 map across the larger side times targetSizeMultiplier, centred on
 		// zero. For example, with pixelsToUse 200, byte 0 maps to -100 and byte 255 maps to 100.
 		float pixelsToUse = (height > width ? height : width) * targetSizeMultiplier;
-		float haldPixelsToUse = pixelsToUse / 2;
+		float halfPixelsToUse = pixelsToUse / 2;
 		
 		int vertsIndex = 0;
 		int trisIndex= 0;
@@ -203,15 +203,15 @@ public class ExplosiveUIControl {
 					// Each unit draws a random point independently, so several units may share one
 					// target.
 					exactRandomIndexChosen = UnityEngine.Random.Range( 0, numPointsInFile ); 
-					exactXInPixels = dataBytes[exactRandomIndexChosen * 2 + 0]*(pixelsToUse/255.0f) - haldPixelsToUse;
-					exactYInPixels = dataBytes[exactRandomIndexChosen * 2 + 1]*(pixelsToUse/255.0f) - haldPixelsToUse;
+					exactXInPixels = dataBytes[exactRandomIndexChosen * 2 + 0]*(pixelsToUse/255.0f) - halfPixelsToUse;
+					exactYInPixels = dataBytes[exactRandomIndexChosen * 2 + 1]*(pixelsToUse/255.0f) - halfPixelsToUse;
 					explosionUnits[indexOfOverallStep].targetTopLeftPos = new Vector3( exactXInPixels, exactYInPixels, 0.0f );
 				} 
 				
 				// foundPointsInFile stays true once set, so the origin fallback only applies when
 				// no file data exists.
 				if ( !foundPointsInFile ){
-					explosionUnits[indexOfOverallStep].targetTopLeftPos = new Vector3(0.0f, 0.0f, 0.0f);
+					explosionUnits[indexOfOverallStep].targetTopLeftPos = Vector3.zero;
 				}
 				
 				
