@@ -324,63 +324,63 @@ public class MeUtils : MonoBehaviour
     //============================================================================
     public static string FormatLongNumberString(double value, bool showDecimalSometimes = false, bool limitMaxDigits = true)
     {
-        // The (int) casts overflow for values of about 2.1e27 and above, since zTens must fit in
-        // an int.
-        int zTens = (int)((value / 1000000000000000000)); // Quintillions
-        int zNine = (int)((value / 1000000000000000) % 1000); // Quadrillions
-        int zSeven = (int)((value / 1000000000000) % 1000); // Trillions
+        // The (int) casts overflow for values of about 2.1e27 and above, since quintillion must fit
+        // in an int.
+        int quintillion = (int)((value / 1000000000000000000)); // Quintillions
+        int quadrillion = (int)((value / 1000000000000000) % 1000); // Quadrillions
+        int trillion = (int)((value / 1000000000000) % 1000); // Trillions
         int billion = (int)((value / 1000000000) % 1000); // Billions
         int million = (int)((value / 1000000) % 1000);
         int thousand = (int)((value / 1000) % 1000);
-        int hundred = (int)(value % 1000);
+        int ones = (int)(value % 1000);
 
         // Every group except the leading one is zero-padded to three digits. For example, 5
         // becomes "005", so 1,005 prints correctly.
-        string sOnes      = ((hundred >= 100) ? "" : (hundred >= 10) ? "0" : "00") + hundred;
+        string sOnes      = ((ones >= 100) ? "" : (ones >= 10) ? "0" : "00") + ones;
         string sThousands = ((thousand >= 100) ? "" : (thousand >= 10) ? "0" : "00") + thousand;
         string sMillions  = ((million >= 100) ? "" : (million >= 10) ? "0" : "00") + million;
         string sBillions  = ((billion >= 100) ? "" : (billion >= 10) ? "0" : "00") + billion;
-        string sTrillions = ((zSeven  >= 100) ? "" : (zSeven >= 10)  ? "0" : "00") + zSeven;
-        string sQuadrn    = ((zNine   >= 100) ? "" : (zNine >= 10)   ? "0" : "00") + zNine;
+        string sTrillions = ((trillion >= 100) ? "" : (trillion >= 10) ? "0" : "00") + trillion;
+        string sQuadrn    = ((quadrillion >= 100) ? "" : (quadrillion >= 10) ? "0" : "00") + quadrillion;
 
-        string sVal = string.Empty + hundred;
+        string sVal = string.Empty + ones;
 
         // Each branch is reached once the leading group has more than three digits in total. For
-        // example, zNine > 99 means at least 1e17.
-        if (zTens > 0 || zNine > 99)
+        // example, quadrillion > 99 means at least 1e17.
+        if (quintillion > 0 || quadrillion > 99)
         {
             if (!limitMaxDigits)
-                sVal = (zTens == 0 ? string.Empty + zNine : zTens + "," + sQuadrn) + ","  + sTrillions + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (quintillion == 0 ? string.Empty + quadrillion : quintillion + "," + sQuadrn) + ","  + sTrillions + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
             else
             {
-                if (zTens == 0)
+                if (quintillion == 0)
                     sVal = string.Empty + sQuadrn + "," + sTrillions + "T";
                 else
-                    sVal = string.Empty + zTens + "," + sQuadrn + ","  + sTrillions + "T";
+                    sVal = string.Empty + quintillion + "," + sQuadrn + ","  + sTrillions + "T";
             }
         }
-        else if(zNine > 0 || zSeven > 99)
+        else if(quadrillion > 0 || trillion > 99)
         {
             if (!limitMaxDigits)
-                sVal = (zNine == 0 ? string.Empty + zSeven : zNine + "," + sTrillions) + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (quadrillion == 0 ? string.Empty + trillion : quadrillion + "," + sTrillions) + "," + sBillions + "," + sMillions + "," + sThousands + "," + sOnes;
             else
             {
-                if (zNine == 0)
+                if (quadrillion == 0)
                     sVal = string.Empty + sTrillions + "," + sBillions + "B";
                 else
-                    sVal = string.Empty + zNine + "," + sTrillions + "," + sBillions + "B";
+                    sVal = string.Empty + quadrillion + "," + sTrillions + "," + sBillions + "B";
             }
         }
-        else if(zSeven > 0 || billion > 99)
+        else if(trillion > 0 || billion > 99)
         {
             if (!limitMaxDigits)
-                sVal = (zSeven == 0 ? string.Empty + billion : zSeven + "," + sBillions) + "," + sMillions + "," + sThousands + "," + sOnes;
+                sVal = (trillion == 0 ? string.Empty + billion : trillion + "," + sBillions) + "," + sMillions + "," + sThousands + "," + sOnes;
             else
             {
-                if (zSeven == 0)
+                if (trillion == 0)
                     sVal = string.Empty + sBillions + "," + sMillions + "M";
                 else
-                    sVal = string.Empty + zSeven + "," + sBillions + "," + sMillions + "M";
+                    sVal = string.Empty + trillion + "," + sBillions + "," + sMillions + "M";
             }
         }
         else if(billion > 0 || million > 99)
@@ -404,12 +404,12 @@ public class MeUtils : MonoBehaviour
         {
             sVal = string.Empty + thousand + "," + sOnes;
         }
-        else if (hundred < 100 && showDecimalSometimes)
+        else if (ones < 100 && showDecimalSometimes)
         {
             // Only values under 100 get a single decimal digit, and only when showDecimalSometimes
             // is true. For example, 12.34 becomes "12.3". The tenth is truncated, not rounded; the
             // small bias keeps float error from turning 2.3 into "2.2".
-            int tenths = (int)((value - hundred) * 10 + 0.0001);
+            int tenths = (int)((value - ones) * 10 + 0.0001);
             if (tenths > 0 && tenths < 10)
                 sVal += ("." + tenths);
         }
