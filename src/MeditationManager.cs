@@ -56,8 +56,8 @@ public class MeditationManager : MonoBehaviour
         // "Main Script Holder" exists. Renaming that object breaks every GetInstance call.
         if (instance == null)
         {
-            GameObject aplm = GameObject.Find("Main Script Holder");
-            instance = aplm.GetComponent<MeditationManager>();
+            GameObject myObj = GameObject.Find("Main Script Holder");
+            instance = myObj.GetComponent<MeditationManager>();
         }
 
         return instance;
@@ -180,7 +180,6 @@ public class MeditationManager : MonoBehaviour
     //================================================================================
     public void LoadAllPreferences()
     {
-        int savedInt = 0;
         bool needsSave = false;
 
         // Encryption is turned on before anything is loaded, so that values are read in the same
@@ -191,8 +190,7 @@ public class MeditationManager : MonoBehaviour
         gm.LoadAllPreferences();
 
         // Started app
-        savedInt = PlayerPrefs.GetInt(MeUtils.PLAYER_PREF_FIRSTTIME_STARTEDAPP_DONE, 0);
-        firstTimeStartedAppDone = (savedInt == 1) ? true : false;
+        firstTimeStartedAppDone = PlayerPrefs.GetInt(MeUtils.PLAYER_PREF_FIRSTTIME_STARTEDAPP_DONE, 0) == 1;
         
         // Check for new version
         string initialValue = "NeverRunBefore";
@@ -221,16 +219,13 @@ public class MeditationManager : MonoBehaviour
     //================================================================================
     public void SavePlayerPrefs()
     {
-        int savedInt = 0;
-
         GameManager gm = GameManager.Inst();
         // The GameManager prefs are written first. PlayerPrefs.Save then flushes both sets of
         // prefs to disk together.
         gm.SavePlayerPrefs();
 
         // Started App
-        savedInt = (firstTimeStartedAppDone) ? 1 : 0;
-        PlayerPrefs.SetInt(MeUtils.PLAYER_PREF_FIRSTTIME_STARTEDAPP_DONE, savedInt);
+        PlayerPrefs.SetInt(MeUtils.PLAYER_PREF_FIRSTTIME_STARTEDAPP_DONE, firstTimeStartedAppDone ? 1 : 0);
 
         // Check for new version
         PlayerPrefs.SetString(MeUtils.PLAYER_PREF_LAST_VERSION_RUN, lastVersionExecuted);

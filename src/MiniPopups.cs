@@ -151,7 +151,7 @@ public class MiniPopups : MinigameBase
 
         // Example: with a life of 1.0 and a pre-shrink of 0.2, shrinking runs across the last 0.8
         // seconds.
-        float preShrinkTimeLimit = lengthofPopupLife - lengthOfPreShrinkPhase;
+        float shrinkDuration = lengthofPopupLife - lengthOfPreShrinkPhase;
 
 		for( int i=0; i<objTappables.Count; ++i )
 		{
@@ -170,10 +170,10 @@ public class MiniPopups : MinigameBase
 			}
             else if ( curTappable.timeAlive > lengthOfPreShrinkPhase )
             {
-                float curTimetoShrink = curTappable.timeAlive - lengthOfPreShrinkPhase;
+                float timeShrinking = curTappable.timeAlive - lengthOfPreShrinkPhase;
                 // Scale goes from 1 down to 0 over the shrink window. The fourth root keeps it
                 // large for longer: halfway through, the scale is 0.84 of the base.
-                float percentAlive = 1.0f - (curTimetoShrink / preShrinkTimeLimit);
+                float percentAlive = 1.0f - (timeShrinking / shrinkDuration);
                 percentAlive = Mathf.Pow( percentAlive, 0.25f );
                 curTappable.transform.localScale = new Vector3( percentAlive*baseScaleOfPrototype, percentAlive*baseScaleOfPrototype, 1.0f );
             }

@@ -102,7 +102,7 @@ public class ThePlayer : MonoBehaviour
                 // leaves no leftover error.
                 if (isWinGameGrowing)
                 {
-                    transform.localScale = new Vector3( 1.0f, 1.0f, 1.0f );
+                    transform.localScale = Vector3.one;
                     gm.flatPlaneBackground.renderer.material.SetFloat("_HighlightWeight", gm.flatPlaneOriginalHighlightWeight);
                 }
                 else

@@ -109,23 +109,23 @@ public class TheSpawner : MonoBehaviour {
 		// Same two-pass removal as circles: objTokens cannot be changed while it is being
 		// enumerated.
 		List< ObjTappable > objToRemove = new List< ObjTappable >();
-		foreach ( ObjTappable objCircle  in objTokens ) {
+		foreach ( ObjTappable objToken  in objTokens ) {
 			
-			objCircle.DoUpdate( deltaTime );
+			objToken.DoUpdate( deltaTime );
 			
-			if ( objCircle.isDead ) {
-				objToRemove.Add( objCircle );
+			if ( objToken.isDead ) {
+				objToRemove.Add( objToken );
 			}
 			
 		}
 		
-		foreach ( ObjTappable objCircle  in objToRemove ) {
-			objTokens.Remove( objCircle );
+		foreach ( ObjTappable objToken  in objToRemove ) {
+			objTokens.Remove( objToken );
 			
-			poolTokens.Add( objCircle );
+			poolTokens.Add( objToken );
 			
-			objCircle.gameObject.name = objCircle.displayNameBase + " - off";
-			objCircle.isEnabled = false;
+			objToken.gameObject.name = objToken.displayNameBase + " - off";
+			objToken.isEnabled = false;
 		}
 	}
 	

@@ -23,7 +23,7 @@ public class TutorialManager : MonoBehaviour
 		
 		// Steps are gathered in Start; Initialize must also be called before DoFixedUpdate does
 		// anything.
-		TutorialAnimData[] tutorialAnimDataArray = ((TutorialAnimData[])MeUtils.FindFirstChildComponents< TutorialAnimData >( gameObject ));
+		TutorialAnimData[] tutorialAnimDataArray = MeUtils.FindFirstChildComponents< TutorialAnimData >( gameObject );
 		foreach ( TutorialAnimData tempTutorialAnimData in tutorialAnimDataArray ) {
 			tutorialAnimData.Add( tempTutorialAnimData );	
 		}
